@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+[RequireComponent(typeof(Button))]
+public class NumpadDeleteButtonController : MonoBehaviour {
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+[RequireComponent(typeof(Button))]
+public class NumpadValueButtonController : MonoBehaviour {
+    public int value;
+}

@@ -1,0 +1,8 @@
+using TimingEvents;
+
+/// <summary>
+/// Binds the timing event behaviour to PuzzleTimingEvent.
+/// </summary>
+public class PuzzleEventBehaviour : TimingEventBehaviour<PuzzleTimingEvent>
+{
+}
