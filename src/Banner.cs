@@ -11,6 +11,7 @@ public partial class Banner : MonoBehaviour
     /// </summary>
     private float oldPathThickness, oldCurviness, oldOutlineSize;
     private Shape shape;
+    private Vector2 oldScale;
 
     public float curviness = 0.2f;
 

@@ -17,6 +17,7 @@ public partial class CannonBall : MonoBehaviour
     /// </summary>
     private Vector3 acceleration = new Vector3(0, -9.81f).normalized;
     private bool isFalling;
+    private Vector3 originPosition, positionLastFrame;
 
     private float droppingThreshhold { get { return manager.droppingThreshhold; } }
     private float fallingThreshhold { get { return manager.fallingThreshhold; } }

@@ -56,6 +56,7 @@ public partial class CannonBallManager : BaseController, ITimingEventListener<Ca
     [SerializeField] private AudioManager.Sound _SplashSound = AudioManager.Sound.Ship_WaterSplash;
 
     private LeanFinger pickFinger;
+    private Vector3 pickOffset;
     private CannonBall pickedBall;
 
     private CannonBall loadedCannonBall;

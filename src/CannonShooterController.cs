@@ -5,6 +5,7 @@ public partial class CannonShooterController : MonoBehaviour
 {
     private SpriteRenderer sprite;
     private Animator animator;
+    private Vector3 origin;
     [SerializeField] float _velocity = 2.5f;
     
     [SerializeField] private AudioManager.Sound _TomatoHitSound = AudioManager.Sound.None;

@@ -5,6 +5,7 @@ using UnityEngine;
 public partial class Follow : MonoBehaviour
 {
     public Transform target;
+    public Vector3 offset;
 
     /// <summary>
     /// LateUpdate runs after the target has moved this frame, and ExecuteInEditMode also applies it

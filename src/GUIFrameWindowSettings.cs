@@ -5,6 +5,7 @@ using UnityEngine.UI;
 public partial class GUIFrameWindowSettings: GUIFrameWindow {
     public List<TabController> tabControllers;
     public List<SettingsToggleController> settingsToggleControllers;
+    [SerializeField] private Color tabColorActive, tabColorInactive;
 
     public override void Awake()
     {

@@ -19,6 +19,8 @@ public partial class HidingMainCharacter : MonoBehaviour, IHidingCharacter
     private Transform originParent;
     private int originLayer;
     private int originShadowLayer;
+    private Vector3 originPosition, originScale;
+    private Quaternion originRotation;
 
     [SerializeField]
     private float runningDuration;

@@ -8,6 +8,8 @@ using Random = UnityEngine.Random;
 public partial class KrakenTimings
 {
 	[SerializeField]
+	private Vector2 blinkVariance, openMouthVariance, closedMouthVariant;
+	[SerializeField]
 	private float blinkConstant = 3.5f;
 	/// <summary>
 	/// Each read re-rolls the variance, so with the default (-0.5, 0.5) every blink interval falls

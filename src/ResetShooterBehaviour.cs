@@ -7,6 +7,7 @@ public partial class ResetShooterBehaviour : StateMachineBehaviour
 
     private GameObject shooter;
     private SpriteRenderer sprite;
+    private Vector3 origin;
 
     /// <summary>
     /// The anchor is found by name once, and its position then is kept as the reset point.

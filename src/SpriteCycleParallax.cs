@@ -6,6 +6,7 @@ using UnityEngine;
 public partial class SpriteCycleParallax : MonoBehaviour
 {
     public Transform target;
+    public Vector2 factor;
 
     private SpriteCycle spriteCicle;
 

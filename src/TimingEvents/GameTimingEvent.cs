@@ -1,0 +1,10 @@
+namespace TimingEvents
+{
+    public enum GameTimingEvent
+    {
+        Victory,
+        VictoryShowGui,
+        VictoryFinished,
+        ExitGame
+    }
+}

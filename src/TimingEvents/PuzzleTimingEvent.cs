@@ -1,0 +1,11 @@
+namespace TimingEvents
+{
+    public enum PuzzleTimingEvent
+    {
+        ShipCrash,
+        RightPuzzlePiece,
+        WrongPuzzlePiece,
+        Victory,
+        ExitGame
+    }
+}

@@ -1,0 +1,7 @@
+namespace TimingEvents
+{
+    public enum SoundboardTimingEvent
+    {
+        ToggleInstrument
+    }
+}
