@@ -150,14 +150,14 @@ namespace UnityEngine
             if (type == typeof(Transform)) return transform;
             if (type == typeof(RectTransform))
             {
-                if (transform is RectTransform existing) return existing;
+                Transform old = transform;
+                if (old is RectTransform existing) return existing;
                 var rt = new RectTransform();
-                rt.CopyFrom(transform);
+                rt.CopyFrom(old);
                 rt.gameObject = this;
                 m_Components[0] = rt;
                 foreach (Transform child in rt.m_Children) child.m_Parent = rt;
-                if (rt.m_Parent != null) rt.m_Parent.m_Children[rt.m_Parent.m_Children.IndexOf(transform)] = rt;
-                else Host.ReplaceRoot(transform, rt);
+                if (rt.m_Parent != null) rt.m_Parent.m_Children[rt.m_Parent.m_Children.IndexOf(old)] = rt;
                 return rt;
             }
             foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
