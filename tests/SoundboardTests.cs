@@ -67,6 +67,7 @@ public class SoundboardTests : GameTest
         Host.SetScreen(1024, 768);
         game.SceneLoadingManager.LoadSceneByName(false, "Sc_Game_Soundboard");
         for (int i = 0; i < 300 && SceneManager.GetActiveScene().name != "Sc_Game_Soundboard"; i++) Host.Step();
+        Assert.Equal("Sc_Game_Soundboard", SceneManager.GetActiveScene().name);
         float bar = Time.time + 2f;
         SoundboardController board = Object.FindObjectOfType<SoundboardController>();
         Assert.Same(board, game.m_SoundboardController);
@@ -100,7 +101,7 @@ public class SoundboardTests : GameTest
         Assert.Equal(0f, drums.volume);
         Assert.True(drums.mute);
         Assert.False(animation.GetBool("PLAYING"));
-        // Playing from 0 s to 3.8 s: the time codes 0.5 and 1.5 s, then again one clip length later.
+        // On from the load to 3.8 s after it: the time codes 0.5 and 1.5 s, then again one clip length later.
         Assert.Equal(4, Host.TriggersSet(animation).Count(t => t == "SPECIAL"));
 
         TapOn("Drums");
