@@ -203,6 +203,10 @@ public class WoodieCharacterController : MonoBehaviour, INotifyPropertyChanged
 
     public void SetSpotlight(bool active)
     {
+        if (_Spotlight != null)
+        {
+            _Spotlight.SwitchLight(active);
+        }
     }
 
     private void RateCostume(String skin)
