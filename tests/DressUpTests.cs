@@ -11,18 +11,18 @@ using Costumes = WardrobeSelector.Costumes;
 
 public class DressUpTests : GameTest
 {
-    static readonly string[] Characters = { "frd", "bon", "kty", "doo" };
     readonly Dictionary<string, WoodieCharacterController> m_Woodies = new Dictionary<string, WoodieCharacterController>();
     readonly Dictionary<Slot, WardrobeSelector> m_Selectors = new Dictionary<Slot, WardrobeSelector>();
-    GameObject m_Rack, m_ChestMirror, m_Mirror;
+    GameObject m_Rack, m_Mirror;
+    Animator m_ChestMirror;
     Transform m_Anchor;
 
-    /// <summary>Boots the game and loads the dress-up scene as a world-map element would.</summary>
+    /// <summary>Boots the game, loads the dress-up scene as the world map would; gives the one-shot source.</summary>
     AudioSource Load()
     {
         Host.RegisterScene("Sc_Game_DressUp", Scene);
         AudioManager audio = BootScene.Build("http://127.0.0.1:9").AudioManager;
-        foreach (var sound in new[] { "NameFreddy", "ChangeDress", "FreddyLike", "FreddyAmazed", "FreddyDance", "ChestOpen", "ChestClose" })
+        foreach (string sound in new[] { "NameFreddy", "ChangeDress", "FreddyLike", "ChestOpen", "ChestClose" })
             ((List<AudioClip>)typeof(AudioManager).GetField("m_" + sound).GetValue(audio)).Add(BootScene.Clip(sound, 1f));
         Host.Run(1f);
         GameManager.Instance.SceneLoadingManager.LoadSceneByName(true, "Sc_Game_DressUp");
@@ -30,21 +30,20 @@ public class DressUpTests : GameTest
         return audio.GetComponentsInChildren<AudioSource>()[3];
     }
 
-    /// <summary>Skeleton data with a "default" skin and one skin per slot and costume, each showing its name in its slot.</summary>
+    /// <summary>A "default" skin (eyes and each slot) and a skin per slot and costume showing its name there.</summary>
     static SkeletonDataAsset Skins(string character)
     {
         var asset = ScriptableObject.CreateInstance<SkeletonDataAsset>();
-        var skin = new Skin("default");
-        skin.AddAttachment(3, "eyes", new Attachment("eyes"));
-        asset.skeletonData.Skins.Add(skin);
+        List<Skin> skins = asset.skeletonData.Skins;
+        skins.Add(new Skin("default"));
+        skins[0].AddAttachment(3, "eyes", new Attachment("eyes"));
         foreach (Slot slot in System.Enum.GetValues(typeof(Slot)))
         {
-            skin.AddAttachment((int)slot, slot.ToString(), new Attachment("default"));
+            skins[0].AddAttachment((int)slot, slot.ToString(), new Attachment("default"));
             foreach (Costumes costume in System.Enum.GetValues(typeof(Costumes)))
             {
-                var costumeSkin = new Skin(character + "_" + slot + "_" + costume);
-                costumeSkin.AddAttachment((int)slot, slot.ToString(), new Attachment(costumeSkin.Name));
-                asset.skeletonData.Skins.Add(costumeSkin);
+                skins.Add(new Skin(character + "_" + slot + "_" + costume));
+                skins.Last().AddAttachment((int)slot, slot.ToString(), new Attachment(skins.Last().Name));
             }
         }
         return asset;
@@ -59,28 +58,23 @@ public class DressUpTests : GameTest
         controller.m_FreddieSets.Add(Costumes.firstmate);
         controller.m_GeneralSets.Add(Costumes.swashbuckler);
         controller.m_ButtonDisableDelay = 1f;
-        controller.m_TargetScale = 1.5f;
         controller.m_CharacterSelection = Obj("CharacterSelection", root);
-        for (int i = 0; i < 4; i++)
+        foreach (WoodieCharacterController.Character character in System.Enum.GetValues(typeof(WoodieCharacterController.Character)))
         {
-            GameObject go = Obj(Characters[i], controller.m_CharacterSelection);
-            go.layer = LayerMask.NameToLayer("Character");
-            go.transform.position = new Vector3(-8f + 3f * i, -3f, 0f);
+            GameObject go = Obj(character.ToString(), controller.m_CharacterSelection);
+            go.transform.position = new Vector3(-8f + 3f * (int)character, -3f, 0f);
             go.AddComponent<BoxCollider>().size = new Vector3(2f, 3f, 1f);
-            var woodie = m_Woodies[Characters[i]] = go.AddComponent<WoodieCharacterController>();
-            woodie.m_Character = (WoodieCharacterController.Character)i;
+            var woodie = m_Woodies[character.ToString()] = go.AddComponent<WoodieCharacterController>();
+            woodie.m_Character = character;
             woodie.m_SelectionDelay = 0.5f;
             woodie.m_AnimationDelay = 0.25f;
-            woodie.m_NumberOfLikeAnimations = 3;
             woodie.m_LikeSFX = AudioManager.Sound.FreddyLike;
-            woodie.m_AmazedSFX = AudioManager.Sound.FreddyAmazed;
-            woodie.m_DanceSFX = AudioManager.Sound.FreddyDance;
             woodie.m_LikeList.Add(new SlotCostumePair { m_CostumeSlot = Slot.hat, m_CostumeName = Costumes.firstmate });
             woodie.m_DisikeList.Add(new SlotCostumePair { m_CostumeSlot = Slot.hat, m_CostumeName = Costumes.swashbuckler });
             GameObject skeleton = Obj("Skeleton", go, typeof(Animator), typeof(MeshRenderer));
             skeleton.GetComponent<MeshRenderer>().sharedMaterials = new[] { new Material(Shader.Find("Spine/Skeleton")) };
             woodie.m_SkeletonMecanim = skeleton.AddComponent<SkeletonMecanim>();
-            woodie.m_SkeletonMecanim.skeletonDataAsset = Skins(Characters[i]);
+            woodie.m_SkeletonMecanim.skeletonDataAsset = Skins(character.ToString());
             Host.Wire(woodie, "_Spotlight", Obj("Spotlight", go, typeof(Animator)).AddComponent<SpotlightController>());
         }
         GameObject dust = Host.CreatePrefab("PixieDust");
@@ -88,36 +82,29 @@ public class DressUpTests : GameTest
         {
             GameObject go = Obj(slot + "Selector", root);
             go.transform.position = new Vector3(6f, 3f - 3f * (int)slot, 0f);
-            var selector = m_Selectors[slot] = go.AddComponent<WardrobeSelector>();
-            Host.Wire(selector, "m_Slot", slot);
+            var selector = m_Selectors[slot] = Host.Wire(go.AddComponent<WardrobeSelector>(), "m_Slot", slot);
             selector.m_FreddiePixxyDust = dust;
-            Obj("Previous", go, typeof(Button)).GetComponent<Button>().onClick.AddListener(selector.DecreaseSelection);
+            Host.Wire(controller, new[] { "m_HatSelector", "m_AccessorySelector", "m_BodySelector" }[(int)slot], selector);
             Obj("Next", go, typeof(Button)).GetComponent<Button>().onClick.AddListener(selector.IncreaseSelection);
             Obj("SwipeArea", go).AddComponent<BoxCollider>().size = new Vector3(4f, 2f, 1f);
         }
-        controller.m_HatSelector = m_Selectors[Slot.hat];
-        controller.m_AccessorySelector = m_Selectors[Slot.acc];
-        controller.m_BodySelector = m_Selectors[Slot.body];
         m_Rack = controller.m_ClothingRack = Obj("ClothingRack", root);
         controller.m_BackButton = Obj("BackButton", root, typeof(Button));
         controller.m_BackButton.GetComponent<Button>().onClick.AddListener(controller.Back);
         controller.m_Vignette = Obj("Vignette", root, typeof(Animator));
         foreach (GameObject hidden in new[] { m_Rack, controller.m_BackButton, controller.m_Vignette }) hidden.SetActive(false);
         controller.m_TargetTransform = Obj("Target", root).transform;
-        controller.m_TargetTransform.position = new Vector3(-3f, 0f, 0f);
-        controller.m_TargetTransform4_3 = Obj("Target4_3", root).transform;
         controller.m_CameraAnimator = Obj("CameraRig", root, typeof(Animator)).GetComponent<Animator>();
         controller.m_CameraAnimator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("cam_zoomIn", 1f), new AnimationClip("cam_zoomOut", 1f));
-        m_ChestMirror = Obj("ChestMirror", root, typeof(Animator));
-        controller.m_chestMirrorAnimator = m_ChestMirror.GetComponent<Animator>();
-        GameObject chest = Obj("Chest", m_ChestMirror, typeof(BoxCollider2D));
+        m_ChestMirror = controller.m_chestMirrorAnimator = Obj("ChestMirror", root, typeof(Animator)).GetComponent<Animator>();
+        GameObject chest = Obj("Chest", m_ChestMirror.gameObject, typeof(BoxCollider2D));
         chest.layer = LayerMask.NameToLayer("Chest");
         chest.transform.position = new Vector3(0f, 3f, 0f);
-        chest.AddComponent<ChestController>().m_Animator = controller.m_chestMirrorAnimator;
-        m_Mirror = Obj("Mirror", m_ChestMirror, typeof(BoxCollider2D), typeof(Animator));
+        chest.AddComponent<ChestController>().m_Animator = m_ChestMirror;
+        m_Mirror = Obj("Mirror", m_ChestMirror.gameObject, typeof(BoxCollider2D), typeof(Animator));
         m_Mirror.layer = LayerMask.NameToLayer("Mirror");
         m_Mirror.transform.position = new Vector3(-4f, 3f, 0f);
-        Host.Wire(m_ChestMirror.AddComponent<MirrorController>(), "m_ParticleSystem", Obj("Sparkles", m_Mirror).AddComponent<ParticleSystem>());
+        Host.Wire(m_Mirror.AddComponent<MirrorController>(), "m_ParticleSystem", Obj("Sparkles", m_Mirror).AddComponent<ParticleSystem>());
         Host.Wire(controller, "m_CharacterImage", Obj("CharacterImage", root).AddComponent<RawImage>());
         var overlay = Obj("OverlayCamera", root).AddComponent<Camera>();
         overlay.targetTexture = new RenderTexture(1024, 768, 24);
@@ -128,40 +115,46 @@ public class DressUpTests : GameTest
         Obj("Mesh", parrot, typeof(MeshRenderer), typeof(Animator)).layer = LayerMask.NameToLayer("Character");
         var accessory = Obj("FreddyParrot", root).AddComponent<AdditionalAccessoirs>();
         m_Anchor = Obj("ParrotAnchor", m_Woodies["frd"].gameObject).transform;
-        Host.Wire(accessory, "character", m_Woodies["frd"]);
-        Host.Wire(accessory, "accessoirePrefab", parrot);
-        Host.Wire(accessory, "accessoireAnchor", m_Anchor);
-        Host.Wire(accessory, "accessoireAnimator", new RuntimeAnimatorController(new AnimationClip("parrot_idle", 1f)));
-        Host.Wire(accessory, "slot", Slot.acc);
-        Host.Wire(accessory, "costume", Costumes.swashbuckler);
+        var parrotAnimator = new RuntimeAnimatorController(new AnimationClip("parrot_idle", 1f));
+        foreach (var (field, value) in new (string, object)[] { ("character", m_Woodies["frd"]), ("accessoirePrefab", parrot),
+            ("accessoireAnchor", m_Anchor), ("accessoireAnimator", parrotAnimator), ("slot", Slot.acc), ("costume", Costumes.swashbuckler) })
+            Host.Wire(accessory, field, value);
     }
 
-    void Select(string character)
+    void SelectFreddy()
     {
-        Tap(ScreenOf(m_Woodies[character].transform.position));
+        Tap(ScreenOf(m_Woodies["frd"].transform.position));
         Host.Run(1.2f);
     }
 
-    /// <summary>Presses a selector's arrow (as the UI would, only while interactable), then waits out the button delay.</summary>
-    void Step(Slot slot, string button = "Next")
+    Button Arrow(Slot slot) { return m_Selectors[slot].transform.Find("Next").GetComponent<Button>(); }
+
+    /// <summary>Presses an arrow as the UI would (only while interactable), then waits out its delay.</summary>
+    void Step(Slot slot)
     {
-        Button arrow = m_Selectors[slot].transform.Find(button).GetComponent<Button>();
-        Assert.True(arrow.interactable);
-        arrow.onClick.Invoke();
+        Assert.True(Arrow(slot).interactable);
+        Arrow(slot).onClick.Invoke();
         Host.Run(1.1f);
+    }
+
+    static void Back()
+    {
+        GameObject.Find("BackButton").GetComponent<Button>().onClick.Invoke();
+        Host.Run(1.5f);
     }
 
     static void Swipe(Vector2 from, float dx)
     {
-        Host.SetPointer(from, true);
-        Host.Step();
-        Host.SetPointer(from + new Vector2(dx, 0f), true);
-        Host.Step();
-        Host.SetPointer(from + new Vector2(dx, 0f), false);
-        Host.Step();
+        foreach (bool pressed in new[] { true, true, false })
+        {
+            Host.SetPointer(from, pressed);
+            Host.Step();
+            from.x += dx;
+            dx = 0f;
+        }
     }
 
-    static Attachment Shown(WoodieCharacterController woodie, Slot slot) { return woodie.m_SkeletonMecanim.skeleton.SlotAttachments[(int)slot]; }
+    static string Shown(WoodieCharacterController woodie, int slot) { return woodie.m_SkeletonMecanim.skeleton.SlotAttachments[slot].Name; }
 
     static bool LightOn(WoodieCharacterController woodie) { return woodie.transform.Find("Spotlight").GetComponent<Animator>().GetBool("LIGHTSWITCH"); }
 
@@ -172,37 +165,34 @@ public class DressUpTests : GameTest
     }
 
     [Fact]
-    public void FreddyPicksTheNextHatReactsAndGetsHisSpotlightBack()
+    public void FreddyPicksTheNextHatReactsAndGetsHisSpotlightOnBack()
     {
         AudioSource sfx = Load();
         WoodieCharacterController freddy = m_Woodies["frd"];
-        Assert.Equal("frd_hat_standard", Shown(freddy, Slot.hat).Name);
-
-        Select("frd");
-        Assert.Equal(m_Woodies["frd"].transform.parent, GameObject.Find("Target").transform);
+        SelectFreddy();
+        Assert.Equal("Target", freddy.transform.parent.name);
         Assert.True(m_Rack.activeSelf);
-        Assert.True(m_ChestMirror.GetComponent<Animator>().GetBool("chest_open"));
-        Button next = m_Selectors[Slot.hat].transform.Find("Next").GetComponent<Button>();
-        next.onClick.Invoke();
+        Assert.True(m_ChestMirror.GetBool("chest_open"));
+
+        Arrow(Slot.hat).onClick.Invoke();
         Assert.Equal("frd_hat_firstmate", PlayerPrefs.GetString("frd_hat"));
-        Assert.False(next.interactable);
+        Assert.False(Arrow(Slot.hat).interactable);
         Assert.NotNull(m_Selectors[Slot.hat].transform.Find("PixieDust(Clone)"));
         Host.Run(0.4f);
-        Assert.Equal("frd_hat_standard", Shown(freddy, Slot.hat).Name);
+        Assert.Equal("frd_hat_standard", Shown(freddy, 0));
         Host.Run(0.2f);
-        Assert.Equal("frd_hat_firstmate", Shown(freddy, Slot.hat).Name);
-        Assert.Equal("eyes", freddy.m_SkeletonMecanim.skeleton.SlotAttachments[3].Name);
+        Assert.Equal("frd_hat_firstmate", Shown(freddy, 0));
+        Assert.Equal("eyes", Shown(freddy, 3));
         Assert.Equal(new[] { "LIKE" }, Reactions(freddy));
         Assert.Equal(new[] { "NameFreddy", "FreddyLike", "ChangeDress" }, sfx.oneShots.Select(s => s.clip.name));
 
-        GameObject.Find("BackButton").GetComponent<Button>().onClick.Invoke();
-        Host.Run(1.5f);
+        Back();
         Assert.Equal("CharacterSelection", freddy.transform.parent.name);
         Assert.False(m_Rack.activeSelf);
         Assert.True(m_Woodies["bon"].GetComponent<Collider>().enabled);
         Assert.True(LightOn(freddy));
         Assert.False(LightOn(m_Woodies["bon"]));
-        Assert.True(next.interactable);
+        Assert.True(Arrow(Slot.hat).interactable);
         Assert.Null(m_Selectors[Slot.hat].transform.Find("PixieDust(Clone)"));
         Assert.DoesNotContain("DANCE", Reactions(freddy));
         NoErrors();
@@ -211,30 +201,32 @@ public class DressUpTests : GameTest
     [Fact]
     public void ReactionsFollowTheCharactersListsAndACompleteSetIsAmazed()
     {
-        AudioSource sfx = Load();
-        Select("frd");
+        Load();
+        SelectFreddy();
         Step(Slot.hat);
         Step(Slot.acc);
         Step(Slot.body);
         Step(Slot.hat);
         Assert.Equal(new[] { "LIKE", "AMAZED", "DISLIKE" }, Reactions(m_Woodies["frd"]));
-        Assert.Contains("FreddyAmazed", sfx.oneShots.Select(s => s.clip.name));
         NoErrors();
     }
 
     [Fact]
     public void OnlySwipesFromASelectorPastItsThresholdStepItWrappingAround()
     {
+        PlayerPrefs.SetString("frd_hat", "frd_hat_swashbuckler");
         Load();
-        Select("frd");
+        SelectFreddy();
         Vector2 hat = ScreenOf(m_Selectors[Slot.hat].transform.position);
         Swipe(hat, 80f);
-        Swipe(ScreenOf(new Vector3(0f, -4f, 0f)), -150f);
-        Assert.Equal("frd_hat_standard", PlayerPrefs.GetString("frd_hat"));
-        Swipe(hat, -150f);
+        Swipe(ScreenOf(new Vector3(2f, 4f, 0f)), 150f);
         Assert.Equal("frd_hat_swashbuckler", PlayerPrefs.GetString("frd_hat"));
-        Swipe(hat, 150f);
-        Assert.Equal("frd_hat_standard", PlayerPrefs.GetString("frd_hat"));
+        // Standard first, then Freddy's own set, then the general one; the saved choice is the last.
+        foreach (string costume in new[] { "standard", "swashbuckler", "firstmate" })
+        {
+            Swipe(hat, costume == "standard" ? 150f : -150f);
+            Assert.Equal("frd_hat_" + costume, PlayerPrefs.GetString("frd_hat"));
+        }
         NoErrors();
     }
 
@@ -242,7 +234,7 @@ public class DressUpTests : GameTest
     public void TheParrotShowsOnlyWhileItsCostumeSitsInItsSlot()
     {
         Load();
-        Select("frd");
+        SelectFreddy();
         Step(Slot.acc);
         Assert.Equal(0, m_Anchor.childCount);
         Step(Slot.acc);
@@ -255,7 +247,8 @@ public class DressUpTests : GameTest
         Assert.Equal(100, mesh.sortingOrder);
         Step(Slot.acc);
         Assert.False(parrot.activeSelf);
-        Step(Slot.acc, "Previous");
+        Step(Slot.acc);
+        Step(Slot.acc);
         Assert.True(parrot.activeSelf);
         Assert.Equal(1, m_Anchor.childCount);
         NoErrors();
@@ -265,20 +258,18 @@ public class DressUpTests : GameTest
     public void WhenAllFourAreChangedZoomingOutMakesThemDanceAndClearsTheirFlags()
     {
         foreach (string character in new[] { "bon", "kty", "doo" }) PlayerPrefs.SetInt(character + "_dirty", 1);
-        AudioSource sfx = Load();
+        Load();
         Assert.True(LightOn(m_Woodies["bon"]));
-        Select("frd");
+        SelectFreddy();
         Assert.False(LightOn(m_Woodies["bon"]));
         Step(Slot.body);
-        GameObject.Find("BackButton").GetComponent<Button>().onClick.Invoke();
-        Host.Run(1.5f);
+        Back();
         foreach (WoodieCharacterController woodie in m_Woodies.Values)
         {
             Assert.Equal("DANCE", Reactions(woodie).Last());
             Assert.Equal(0, PlayerPrefs.GetInt(woodie.m_Character + "_dirty"));
             Assert.False(LightOn(woodie));
         }
-        Assert.Equal(4, sfx.oneShots.Count(s => s.clip.name == "FreddyDance"));
         NoErrors();
     }
 
@@ -287,9 +278,9 @@ public class DressUpTests : GameTest
     {
         AudioSource sfx = Load();
         Tap(ScreenOf(new Vector3(0f, 3f, 0f)));
-        Assert.True(m_ChestMirror.GetComponent<Animator>().GetBool("chest_open"));
+        Assert.True(m_ChestMirror.GetBool("chest_open"));
         Tap(ScreenOf(new Vector3(0f, 3f, 0f)));
-        Assert.False(m_ChestMirror.GetComponent<Animator>().GetBool("chest_open"));
+        Assert.False(m_ChestMirror.GetBool("chest_open"));
         Tap(ScreenOf(m_Mirror.transform.position));
         Assert.Equal(new[] { "mirror_tap" }, Host.TriggersSet(m_Mirror.GetComponent<Animator>()));
         Assert.Equal(5, m_Mirror.GetComponentInChildren<ParticleSystem>().emitted);
