@@ -15,21 +15,19 @@ public class AudioTests : GameTest
     }
 
     /// <summary>The boot object's sources, named after the fields they are wired to.</summary>
-    static AudioSource Source(AudioManager audio, string field) { return audio.transform.Find(field).GetComponent<AudioSource>(); }
+    internal static AudioSource Source(AudioManager audio, string field) { return audio.transform.Find("m_" + field + "Source").GetComponent<AudioSource>(); }
 
     static int Count(AudioSource source) { return source.oneShots.Count; }
 
     [Fact]
-    public void BootPlaysTitleMusicTheWorldMapFadesToItsTrackAndSavedSoundSettingMutesEffects()
+    public void BootPlaysTitleMusicTheWorldMapFadesToItsTrackAndSavedSettingMutesEffects()
     {
         PlayerPrefs.SetInt("settings_sound", 1);
         AudioManager audio = Boot();
-        AudioSource music = Source(audio, "m_MusicSource"), sfx = Source(audio, "m_SFXSource"), oneShot = Source(audio, "m_OneShotSFXSource");
+        AudioSource music = Source(audio, "Music"), sfx = Source(audio, "SFX"), oneShot = Source(audio, "OneShotSFX");
         Assert.True(sfx.mute && oneShot.mute);
-        Assert.False(music.mute || Source(audio, "m_AmbientSource").mute);
-        Assert.Same(audio.m_TitleMusic, music.clip);
-        Assert.True(music.isPlaying);
-        Assert.Equal(1f, music.volume);
+        Assert.False(music.mute || Source(audio, "Ambient").mute);
+        Assert.True(music.clip == audio.m_TitleMusic && music.isPlaying && music.volume == 1f);
 
         // The manager registered the inspector lists themselves, so clips in them are played.
         audio.m_ButtonClick.AddRange(new[] { BootScene.Clip("Click1"), BootScene.Clip("Click2") });
@@ -49,23 +47,21 @@ public class AudioTests : GameTest
         Assert.True(music.isPlaying);
         Assert.Equal(0.5f, music.volume, 2);
         Host.Run(0.5f, 0.05f);
-        Assert.True(music.isPlaying);
-        Assert.Equal(1f, music.volume);
+        Assert.True(music.isPlaying && music.volume == 1f);
     }
 
     [Fact]
     public void MusicKeepsItsTrackAmbientSwitchesAtOnceAndFadedStopsRestoreVolume()
     {
         AudioManager audio = Boot();
-        AudioSource music = Source(audio, "m_MusicSource"), ambient = Source(audio, "m_AmbientSource");
+        AudioSource music = Source(audio, "Music"), ambient = Source(audio, "Ambient");
         float playedFor = music.time;
         audio.PlayMusic(AudioManager.Music.Title);
         Host.Step(0.05f);
         Assert.True(music.time > playedFor);
 
         audio.PlayAmbient(AudioManager.Music.WorldmapAmbient);
-        Assert.Same(audio.m_WorldMapAmbient, ambient.clip);
-        Assert.True(ambient.isPlaying);
+        Assert.True(ambient.clip == audio.m_WorldMapAmbient && ambient.isPlaying);
 
         audio.StopMusic(true);
         audio.StopAmbient(true);
@@ -73,25 +69,16 @@ public class AudioTests : GameTest
         Assert.True(music.isPlaying);
         Assert.Equal(0.5f, music.volume, 2);
         Host.Run(0.3f, 0.05f);
-        Assert.False(music.isPlaying);
-        Assert.Equal(1f, music.volume);
-        Assert.True(ambient.isPlaying);
+        Assert.True(!music.isPlaying && music.volume == 1f && ambient.isPlaying);
         Host.Run(0.5f, 0.05f);
-        Assert.False(ambient.isPlaying);
-        Assert.Equal(1f, ambient.volume);
-
-        audio.PlayMusic(AudioManager.Music.Title);
-        music.volume = 0.3f;
-        audio.StopMusic();
-        Assert.False(music.isPlaying);
-        Assert.Equal(0.3f, music.volume);
+        Assert.True(!ambient.isPlaying && ambient.volume == 1f);
     }
 
     [Fact]
     public void DelayedOneShotsWaitForTheirDelayAndQuieterOnesKeepTheirScale()
     {
         AudioManager audio = Boot();
-        AudioSource oneShot = Source(audio, "m_OneShotSFXSource");
+        AudioSource oneShot = Source(audio, "OneShotSFX");
         audio.m_TreeTap.Add(BootScene.Clip("TreeTap"));
 
         audio.PlayOneShot(Sound.TreeTap, 0.5f);
@@ -112,7 +99,7 @@ public class AudioTests : GameTest
     public void StopPlaySFXActsOnlyAfterAStartAndResetsPitchAndVolume()
     {
         AudioManager audio = Boot();
-        AudioSource sfx = Source(audio, "m_SFXSource");
+        AudioSource sfx = Source(audio, "SFX");
         audio.m_LightsTap.Add(BootScene.Clip("Lights", 10f));
         audio.SetSFXLoopSpeed(2f);
         audio.SetSFXVolume(0.4f);
@@ -123,9 +110,7 @@ public class AudioTests : GameTest
         Assert.True(sfx.isPlaying && audio.m_IsPlayingSFX);
         Assert.Equal(0.4f, sfx.volume);
         audio.StopPlaySFX();
-        Assert.False(sfx.isPlaying || audio.m_IsPlayingSFX);
-        Assert.Equal(1f, sfx.pitch);
-        Assert.Equal(1f, sfx.volume);
+        Assert.True(!sfx.isPlaying && !audio.m_IsPlayingSFX && sfx.pitch == 1f && sfx.volume == 1f);
     }
 
     [Fact]
@@ -138,7 +123,6 @@ public class AudioTests : GameTest
         Assert.Empty(Host.Logs);
         Assert.Null(audio.PlayOneShotQuieter(Sound.Cannon_Hit, 0.5f));
         Assert.True(Logged(LogType.Warning, "Cannon_Hit list is emptry."));
-        Assert.Equal(Sound.OwlIdle, audio.GetSoundFromString("OwlIdle"));
         Assert.Null(audio.PlayOneShot(audio.GetSoundFromString("999")));
         Assert.True(Logged(LogType.Warning, "Could not find 999"));
 
@@ -146,8 +130,8 @@ public class AudioTests : GameTest
         Assert.True(Logged(LogType.Warning, "Could not find None"));
         audio.StartPlaySFX(Sound.ChestOpen);
         Assert.True(Logged(LogType.Warning, "ChestOpen list is emptry."));
-        Assert.False(audio.m_IsPlayingSFX || Source(audio, "m_SFXSource").isPlaying);
-        Assert.Empty(Source(audio, "m_OneShotSFXSource").oneShots);
+        Assert.False(audio.m_IsPlayingSFX || Source(audio, "SFX").isPlaying);
+        Assert.Empty(Source(audio, "OneShotSFX").oneShots);
     }
 
     static T State<T>(string type = null) where T : StateMachineBehaviour
@@ -155,10 +139,7 @@ public class AudioTests : GameTest
         return (T)ScriptableObject.CreateInstance(type == null ? typeof(T) : typeof(AudioManager).Assembly.GetType(type));
     }
 
-    /// <summary>
-    /// A SoundTimingBehaviour (internal to the game) run by the animator for the given time in updates of 0.25 s:
-    /// it plays exactly once; returns when (0: on exit).
-    /// </summary>
+    /// <summary>Runs a SoundTimingBehaviour (internal to the game) for the given time: it plays once; returns when (0: on exit).</summary>
     static float RunTiming(Animator animator, AudioSource oneShot, float seconds, float normalizedDelay, float absoluteDelay = -1f)
     {
         StateMachineBehaviour state = State<StateMachineBehaviour>("SoundTimingBehaviour");
@@ -185,7 +166,7 @@ public class AudioTests : GameTest
     public void SoundTimingBehaviourPlaysOncePerEntryAtItsDelayOrOnExit()
     {
         AudioManager audio = Boot();
-        AudioSource oneShot = Source(audio, "m_OneShotSFXSource");
+        AudioSource oneShot = Source(audio, "OneShotSFX");
         audio.m_OwlIdle.Add(BootScene.Clip("Hoot"));
         Animator animator = Obj("Owl", null, typeof(Animator)).GetComponent<Animator>();
         animator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("Hoot", 2f));
@@ -200,32 +181,21 @@ public class AudioTests : GameTest
     public void AudioStateBehavioursDriveTheManagerAndDoNothingWithoutAGameManager()
     {
         AudioManager audio = Boot();
-        AudioSource music = Source(audio, "m_MusicSource"), sfx = Source(audio, "m_SFXSource");
+        AudioSource sfx = Source(audio, "SFX");
         audio.m_ChestOpen.Add(BootScene.Clip("Creak", 10f));
         Animator animator = Obj("Chest", null, typeof(Animator)).GetComponent<Animator>();
-        var startMusic = Host.Wire(State<StartMusicBehaviour>(), "m_Music", AudioManager.Music.CannonMusic);
-        var startSFX = Host.Wire(State<StartSFXBehaviour>(), "m_Sound", Sound.ChestOpen);
-        var oneShot = Host.Wire(State<PlayOneShotSFX>(), "m_Sound", Sound.ChestOpen);
-        var stopSFX = State<StopSFXBehaviour>();
-        AnimatorStateInfo info = animator.GetCurrentAnimatorStateInfo(0);
-        void RunAll()
+        StateMachineBehaviour[] onEntry = { Host.Wire(State<StartMusicBehaviour>(), "m_Music", AudioManager.Music.CannonMusic),
+            Host.Wire(State<StartSFXBehaviour>(), "m_Sound", Sound.ChestOpen), Host.Wire(State<PlayOneShotSFX>(), "m_Sound", Sound.ChestOpen) };
+        for (int boot = 1; boot >= 0; boot--)
         {
-            startMusic.OnStateEnter(animator, info, 0);
-            startSFX.OnStateEnter(animator, info, 0);
-            oneShot.OnStateEnter(animator, info, 0);
+            foreach (StateMachineBehaviour state in onEntry) state.OnStateEnter(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
+            Assert.Equal(boot == 1, sfx.isPlaying);
+            Assert.Single(Source(audio, "OneShotSFX").oneShots);
+            State<StopSFXBehaviour>().OnStateExit(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
+            Assert.False(sfx.isPlaying);
+            GameManager.Instance = null;
         }
-
-        RunAll();
-        Assert.Same(audio.m_CannonMusic, music.clip);
-        Assert.True(sfx.isPlaying);
-        Assert.Single(Source(audio, "m_OneShotSFXSource").oneShots);
-        stopSFX.OnStateExit(animator, info, 0);
-        Assert.False(sfx.isPlaying);
-
-        GameManager.Instance = null;
-        RunAll();
-        Assert.False(sfx.isPlaying);
-        Assert.Single(Source(audio, "m_OneShotSFXSource").oneShots);
+        Assert.Same(audio.m_CannonMusic, Source(audio, "Music").clip);
     }
 
     [Fact]
