@@ -14,7 +14,7 @@ public class AudioTests : GameTest
         return audio;
     }
 
-    /// <summary>The boot object's sources, named after the fields they are wired to.</summary>
+    /// <summary>A source of the boot object, by the field it is wired to.</summary>
     internal static AudioSource Source(AudioManager audio, string field) { return audio.transform.Find("m_" + field + "Source").GetComponent<AudioSource>(); }
 
     static int Count(AudioSource source) { return source.oneShots.Count; }
@@ -42,16 +42,15 @@ public class AudioTests : GameTest
         Assert.False(sfx.isPlaying);
 
         for (int i = 0; i < 100 && music.clip != audio.m_WorldMapMusic; i++) Host.Step(0.05f);
-        Assert.Same(audio.m_WorldMapMusic, music.clip);
         Host.Run(0.75f, 0.05f);
-        Assert.True(music.isPlaying);
+        Assert.True(music.clip == audio.m_WorldMapMusic && music.isPlaying);
         Assert.Equal(0.5f, music.volume, 2);
         Host.Run(0.5f, 0.05f);
         Assert.True(music.isPlaying && music.volume == 1f);
     }
 
     [Fact]
-    public void MusicKeepsItsTrackAmbientSwitchesAtOnceAndFadedStopsRestoreVolume()
+    public void MusicKeepsItsTrackAmbientSwitchesAtOnceFadedStopsRestoreVolume()
     {
         AudioManager audio = Boot();
         AudioSource music = Source(audio, "Music"), ambient = Source(audio, "Ambient");
@@ -178,7 +177,7 @@ public class AudioTests : GameTest
     }
 
     [Fact]
-    public void AudioStateBehavioursDriveTheManagerAndDoNothingWithoutAGameManager()
+    public void AudioStateBehavioursDriveTheManagerOnlyWithAGameManager()
     {
         AudioManager audio = Boot();
         AudioSource sfx = Source(audio, "SFX");

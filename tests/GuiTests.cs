@@ -24,7 +24,7 @@ public class GuiTests : GameTest
         if (animated)
         {
             frame.animators.Add(go.AddComponent<Animator>());
-            frame.animators[0].runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("CLOSING", 0.5f));
+            frame.animators[0].runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("OPENING", 0.5f), new AnimationClip("CLOSING", 0.5f));
         }
         return frame;
     }
@@ -54,7 +54,7 @@ public class GuiTests : GameTest
         return toggle;
     }
 
-    /// <summary>The main menu's canvas: controller, close button, dim frame, a drawer and the settings window with its button.</summary>
+    /// <summary>The main menu's canvas: its controller, close button, dim frame, a drawer, the settings window and button.</summary>
     void MainMenuCanvas()
     {
         GameObject canvas = Obj("Canvas", null, typeof(RectTransform), typeof(Canvas), typeof(CanvasGroup));
@@ -89,7 +89,7 @@ public class GuiTests : GameTest
     }
 
     [Fact]
-    public void SettingsButtonOpensTheWindowAndTheSoundToggleMutesAndUnmutesEffects()
+    public void SettingsButtonOpensTheWindowWhoseSoundToggleMutesAndUnmutes()
     {
         AudioManager audio = Boot();
         audio.m_ButtonClick.Add(BootScene.Clip("Click"));
@@ -105,7 +105,7 @@ public class GuiTests : GameTest
         Assert.True(AudioTests.Source(audio, "SFX").mute && AudioTests.Source(audio, "OneShotSFX").mute && soundToggle.GetComponent<Animator>().GetBool("IS_LEFT"));
         Assert.False(AudioTests.Source(audio, "Music").mute);
         Assert.Equal(1, PlayerPrefs.GetInt("settings_sound"));
-        // A click on opening for each toggle's replayed side, then one for the press.
+        // One click per toggle replayed on opening, one for the press.
         Assert.Equal(3, AudioTests.Source(audio, "OneShotSFX").oneShots.Count);
 
         soundToggle.GetComponent<Button>().onClick.Invoke();
@@ -119,6 +119,7 @@ public class GuiTests : GameTest
         Boot();
         settingsButton.onClick.Invoke();
         Animator animator = settings.animators[0];
+        animator.Play("OPENING");
 
         settings.ToggleShowHide();
         Assert.False(animator.GetBool("SHOW"));
@@ -157,7 +158,7 @@ public class GuiTests : GameTest
     }
 
     [Fact]
-    public void FramesStartShownOrHiddenAndAWindowShowsWithoutAController()
+    public void FramesStartShownOrHiddenAndWindowsShowWithoutAController()
     {
         GameObject root = Obj("Root");
         root.SetActive(false);
@@ -172,8 +173,7 @@ public class GuiTests : GameTest
         Assert.False(Content(window).activeSelf);
 
         window.Show();
-        Assert.True(Content(window).activeSelf);
-        Assert.True(Logged(LogType.Warning, "An instance of GUIController is needed"));
+        Assert.True(Content(window).activeSelf && Logged(LogType.Warning, "An instance of GUIController"));
     }
 
     [Fact]
