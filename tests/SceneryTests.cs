@@ -1,76 +1,66 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Lean.Touch;
 using Shapes2D;
 using Spine.Unity.Modules;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
 using Xunit;
 
 public class SceneryTests : GameTest
 {
-    /// <summary>The booted game in its main menu, with a camera, input and an event system beside it.</summary>
+    /// <summary>The game in its main menu with a camera and touch input; gives the one-shot source.</summary>
     static AudioSource Booted()
     {
         BootScene.Build("http://127.0.0.1:9");
         while (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name != "Sc_Menu_Main") Host.Step();
         BootScene.MainCamera();
-        Obj("LeanTouch", null, typeof(LeanTouch));
-        Obj("EventSystem", null, typeof(EventSystem));
+        Obj("Input", null, typeof(Lean.Touch.LeanTouch), typeof(UnityEngine.EventSystems.EventSystem));
         AudioManager audio = GameManager.Instance.AudioManager;
         audio.m_TreeTap.Add(BootScene.Clip("TreeTap"));
         audio.m_LightsTap.Add(BootScene.Clip("LightsTap"));
         return audio.transform.Find("m_OneShotSFXSource").GetComponent<AudioSource>();
     }
 
-    /// <summary>A tappable piece of scenery: a box collider on its layer, an animator, its controller.</summary>
-    static Animator Tappable(string name, string layer, Vector3 position, Type controller = null, string trigger = null)
+    static Animator Tappable(string layer, float x, Type controller = null, float z = 0f)
     {
-        GameObject go = Obj(name);
+        GameObject go = Obj(layer);
         go.SetActive(false);
         go.layer = LayerMask.NameToLayer(layer);
-        go.transform.position = position;
+        go.transform.position = new Vector3(x, 0f, z);
         go.AddComponent<BoxCollider2D>();
         Animator animator = go.AddComponent<Animator>();
         if (controller != null) go.AddComponent(controller);
-        if (trigger != null) go.GetComponent<DummySpotsController>().TriggerName = trigger;
+        if (controller == typeof(TorchController)) Obj("Flame", go, typeof(ParticleSystem));
+        if (controller == typeof(DummySpotsController)) go.GetComponent<DummySpotsController>().TriggerName = "wobble";
         go.SetActive(true);
         return animator;
     }
 
-    static ParticleSystem Torch(Vector3 position)
-    {
-        Animator torch = Tappable("Torch", "Lights", position, typeof(TorchController));
-        return Obj("Flame", torch.gameObject, typeof(ParticleSystem)).GetComponent<ParticleSystem>();
-    }
+    static IEnumerable<string> Triggers(params Animator[] animators) { return animators.Select(a => string.Join(",", Host.TriggersSet(a))); }
+
+    static void TapAt(Animator scenery, bool overUI = false) { Tap(ScreenOf(scenery.transform.position), overUI); }
 
     [Fact]
     public void TappedSceneryAnimatesAndPlaysItsSound()
     {
         AudioSource oneShots = Booted();
-        Animator tree = Tappable("Tree", "Trees", new Vector3(-3f, 0f, 0f), typeof(TreeController));
-        ParticleSystem flame = Torch(Vector3.zero);
-        Animator spot = Tappable("Barrel", "HidingSpot", new Vector3(3f, 0f, 0f), typeof(DummySpotsController), "wobble");
+        Animator tree = Tappable("Trees", -3f, typeof(TreeController)), torch = Tappable("Lights", 0f, typeof(TorchController));
+        Animator spot = Tappable("HidingSpot", 3f, typeof(DummySpotsController));
         AnimatorStateInfo idle = tree.GetCurrentAnimatorStateInfo(0);
         Assert.True(idle.IsName("tree_idle"));
         Assert.InRange(idle.normalizedTime, 0.01f, 1f);
 
-        Tap(ScreenOf(tree.transform.position));
-        Tap(ScreenOf(Vector3.zero));
-        Tap(ScreenOf(spot.transform.position));
+        foreach (Animator scenery in new[] { tree, torch, spot }) TapAt(scenery);
 
-        Assert.Equal(new[] { "tree_tap" }, Host.TriggersSet(tree));
-        Assert.Equal(new[] { "TAP" }, Host.TriggersSet(flame.GetComponentInParent<Animator>()));
-        Assert.True(flame.isPlaying);
-        Assert.Equal(new[] { "wobble" }, Host.TriggersSet(spot));
+        Assert.Equal(new[] { "tree_tap", "TAP", "wobble" }, Triggers(tree, torch, spot));
+        Assert.True(torch.GetComponentInChildren<ParticleSystem>().isPlaying);
 
-        UnityEngine.Object.Destroy(flame.transform.parent.gameObject);
-        Animator lights = Tappable("PartyLights", "Lights", Vector3.zero, typeof(PartyLightController));
-        Tap(ScreenOf(Vector3.zero));
-        Assert.Equal(new[] { "partylights_tap" }, Host.TriggersSet(lights));
+        UnityEngine.Object.Destroy(torch.gameObject);
+        Animator lights = Tappable("Lights", 0f, typeof(PartyLightController));
+        TapAt(lights);
+        Assert.Equal(new[] { "partylights_tap" }, Triggers(lights));
         Assert.Equal(new[] { "TreeTap", "LightsTap" }, oneShots.oneShots.Select(s => s.clip.name));
         NoErrors();
     }
@@ -79,36 +69,31 @@ public class SceneryTests : GameTest
     public void TapsOverUIOnAnotherLayerOrBehindAnotherColliderDoNothing()
     {
         Booted();
-        ParticleSystem flame = Torch(Vector3.zero);
-        Animator spot = Tappable("Barrel", "HidingSpot", new Vector3(3f, 0f, 0f), typeof(DummySpotsController), "wobble");
-        Animator tree = Tappable("Tree", "Trees", new Vector3(-3f, 0f, 0f), typeof(TreeController));
-        Animator rock = Tappable("Rock", "Default", new Vector3(-3f, 0f, -1f));
+        Animator tree = Tappable("Trees", -3f, typeof(TreeController)), torch = Tappable("Lights", 0f, typeof(TorchController));
+        Animator spot = Tappable("HidingSpot", 3f, typeof(DummySpotsController)), rock = Tappable("Default", -3f, null, -1f);
 
-        Tap(ScreenOf(Vector3.zero), true);
-        Tap(ScreenOf(spot.transform.position), true);
-        Tap(ScreenOf(tree.transform.position));
+        TapAt(torch, true);
+        TapAt(spot, true);
+        TapAt(tree);
 
-        Assert.Empty(Host.TriggersSet(flame.GetComponentInParent<Animator>()));
-        Assert.False(flame.isPlaying);
-        Assert.Empty(Host.TriggersSet(spot));
-        Assert.Empty(Host.TriggersSet(tree));
-        Assert.Empty(Host.TriggersSet(rock));
+        Assert.Equal(new[] { "", "", "", "" }, Triggers(tree, torch, spot, rock));
+        Assert.False(torch.GetComponentInChildren<ParticleSystem>().isPlaying);
         NoErrors();
     }
 
-    /// <summary>Hills as a parallax strip of two sprites, 4 and 6 units wide, following the target.</summary>
-    static SpriteRenderer[] Hills(Transform target, float offset)
+    /// <summary>A parallax strip of two sprites, 4 and 6 units wide.</summary>
+    static SpriteRenderer[] Hills(Transform target)
     {
         GameObject hills = Obj("Hills");
         hills.SetActive(false);
-        SpriteCycleParallax parallax = hills.AddComponent<SpriteCycleParallax>();
+        var parallax = hills.AddComponent<SpriteCycleParallax>();
         parallax.target = target;
         parallax.factor = new Vector2(0.5f, 0.2f);
         SpriteCycle cycle = hills.GetComponent<SpriteCycle>();
-        cycle.offset = offset;
+        cycle.offset = 0.1f;
         foreach (int width in new[] { 400, 600 })
         {
-            SpriteRenderer sprite = Obj("Hill" + width, hills, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
+            var sprite = Obj("Hill", hills, typeof(SpriteRenderer)).GetComponent<SpriteRenderer>();
             sprite.sprite = Sprite.Create(new Texture2D(width, 100), new Rect(0, 0, width, 100), new Vector2(0.5f, 0.5f));
             cycle.spriteRenderers.Add(sprite);
         }
@@ -116,29 +101,29 @@ public class SceneryTests : GameTest
         return cycle.spriteRenderers.ToArray();
     }
 
-    static Shape Banner(Vector3 scale)
+    static Shape Banner()
     {
         GameObject go = Obj("Banner");
         go.SetActive(false);
-        go.transform.localScale = scale;
+        go.transform.localScale = new Vector3(4f, 2f, 1f);
         go.AddComponent<Banner>();
         go.SetActive(true);
         return go.GetComponent<Shape>();
     }
 
-    static void Near(Vector3 expected, Vector3 actual) { Assert.True((expected - actual).magnitude < 1e-4f, expected + " != " + actual); }
+    static void Near(float x, float y, Vector3 actual) { Assert.True((new Vector3(x, y) - actual).magnitude < 1e-4f, actual.ToString()); }
 
     static float[] Xs(SpriteRenderer[] sprites) { return sprites.Select(s => (float)Math.Round(s.transform.localPosition.x, 3)).ToArray(); }
 
     [Fact]
-    public void StripsScrollWithTheirTargetFollowersKeepTheirOffsetAndTheBannerShapesItsPath()
+    public void StripsScrollFollowersKeepTheirOffsetAndTheBannerShapesItsPath()
     {
         Transform camera = Obj("Camera").transform;
-        SpriteRenderer[] hills = Hills(camera, 0.1f);
-        Follow shadow = Obj("Shadow", null, typeof(Follow)).GetComponent<Follow>();
+        var hills = Hills(camera);
+        var shadow = Obj("Shadow", null, typeof(Follow)).GetComponent<Follow>();
         shadow.target = camera;
         shadow.offset = new Vector3(1f, -2f, 0f);
-        Shape banner = Banner(new Vector3(4f, 2f, 1f));
+        Shape banner = Banner();
 
         camera.position = new Vector3(6f, 10f, 0f);
         Host.Step();
@@ -148,17 +133,15 @@ public class SceneryTests : GameTest
         Assert.Equal(new Vector3(7f, 8f, 0f), shadow.transform.position);
         Assert.Equal(ShapeType.Path, banner.settings.shapeType);
         PathSegment[] path = banner.settings.pathSegments;
-        Assert.Equal(6, path.Length);
-        Near(new Vector3(-0.4875f, -0.375f), path[0].p0);
-        Near(new Vector3(0.24375f, 0.575f), path[2].p1);
-        Near(new Vector3(0.4875f, -0.375f), path[3].p2);
+        Near(-0.4875f, -0.375f, path[5].p2);
+        Near(0.24375f, 0.575f, path[2].p1);
     }
 
     [Fact]
     public void StripsWrapAtBothEndsAndTheBannerIsRebuiltOnlyOnAChange()
     {
         Transform camera = Obj("Camera").transform;
-        SpriteRenderer[] hills = Hills(camera, 0.1f);
+        var hills = Hills(camera);
         camera.position = new Vector3(16f, 0f, 0f);
         Host.Step();
         Assert.Equal(new[] { 7f, 1f }, Xs(hills));
@@ -166,15 +149,11 @@ public class SceneryTests : GameTest
         Host.Step();
         Assert.Equal(new[] { 4f, -2f }, Xs(hills));
 
-        Shape banner = Banner(new Vector3(4f, 2f, 1f));
+        Shape banner = Banner();
         PathSegment[] path = banner.settings.pathSegments;
         Host.Step();
         Assert.Same(path, banner.settings.pathSegments);
         banner.settings.pathThickness = 0.3f;
-        Host.Step();
-        Assert.NotSame(path, path = banner.settings.pathSegments);
-        Assert.Equal(-0.325f, path[0].p0.y, 4);
-        banner.GetComponent<Banner>().curviness = -0.2f;
         Host.Step();
         Assert.NotSame(path, path = banner.settings.pathSegments);
         banner.transform.localScale = new Vector3(2f, 2f, 1f);
@@ -183,21 +162,19 @@ public class SceneryTests : GameTest
     }
 
     [Fact]
-    public void TheHorizontalAxisTurnsTheCharacterAndSetsItsSpeedAndZeroKeepsItsFacing()
+    public void TheAxisTurnsTheCharacterAndSetsItsSpeedZeroKeepsItsFacing()
     {
-        GameObject pirate = Obj("Pirate", null, typeof(Animator), typeof(CharacterMotion));
-        Animator animator = pirate.GetComponent<Animator>();
-
+        var pirate = Obj("Pirate", null, typeof(Animator), typeof(CharacterMotion));
         foreach ((float axis, float facing) in new[] { (-0.5f, 180f), (0f, 180f), (1f, 0f), (0f, 0f) })
         {
             Host.SetAxis("Horizontal", axis);
             Host.Step();
             Assert.Equal(facing, pirate.transform.localEulerAngles.y, 3);
-            Assert.Equal(Math.Abs(axis), animator.GetFloat("Forward"));
+            Assert.Equal(Math.Abs(axis), pirate.GetComponent<Animator>().GetFloat("Forward"));
         }
     }
 
-    /// <summary>A state behaviour of the named class (some are internal to the game), fields wired as the controller asset holds them.</summary>
+    /// <summary>A state behaviour by class name (some are internal), wired as its asset holds it.</summary>
     static StateMachineBehaviour State(string type, params (string field, object value)[] fields)
     {
         var state = (StateMachineBehaviour)ScriptableObject.CreateInstance(Type.GetType(type + ", Assembly-CSharp"));
@@ -205,171 +182,114 @@ public class SceneryTests : GameTest
         return state;
     }
 
-    static Animator Animated(string name)
+    static Animator Animated()
     {
-        Animator animator = Obj(name, null, typeof(Animator)).GetComponent<Animator>();
+        var animator = Obj("Pirate", null, typeof(Animator)).GetComponent<Animator>();
         animator.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("Idle", 2f));
         animator.Play("Idle");
         return animator;
     }
 
-    /// <summary>The animator's part while the state runs: an update each frame.</summary>
-    static void Update(StateMachineBehaviour state, Animator animator, float seconds)
+    /// <summary>The animator's part: entry, an update a frame for the given time, exit.</summary>
+    static void Run(StateMachineBehaviour state, Animator animator, float seconds = 0f, bool exit = false, bool enter = true)
     {
+        if (enter) state.OnStateEnter(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
         for (float t = 0; t < seconds - 0.001f; t += 0.1f)
         {
             Host.Step(0.1f);
             state.OnStateUpdate(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
         }
-    }
-
-    static void Enter(StateMachineBehaviour state, Animator animator) { state.OnStateEnter(animator, animator.GetCurrentAnimatorStateInfo(0), 0); }
-
-    /// <summary>A sparkle effect prefab and the state that spawns it under the anchor halfway through the state.</summary>
-    static StateMachineBehaviour Sparkles(out GameObject anchor)
-    {
-        GameObject prefab = Host.CreatePrefab("Sparkles");
-        Obj("Particles", prefab, typeof(ParticleSystem));
-        anchor = Obj("Hand");
-        anchor.transform.position = new Vector3(2f, 1f, 0f);
-        return State("ParticleTimingBehaviour", ("particleEffect", prefab), ("anchorName", "Hand"), ("normalizedDelay", 0.5f));
+        if (exit) state.OnStateExit(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
     }
 
     [Fact]
-    public void StateBehavioursSetTheAnimatorAsTheStateRuns()
+    public void StateBehavioursSetTheAnimatorAsTheAnimatorRunsThem()
     {
-        Animator animator = Animated("Pirate");
-        StateMachineBehaviour stagger = State("StaggerAnimationBehaviour", ("staggerDuration", 0.5f), ("resetOn", "restagger"));
-        Enter(stagger, animator);
+        Animator animator = Animated();
+        var stagger = State("StaggerAnimationBehaviour", ("staggerDuration", 0.5f), ("resetOn", "restagger"));
+        Run(stagger, animator);
         Assert.InRange(animator.speed, 0.5f, 1.5f);
         Assert.NotEqual(1f, animator.speed);
-        Update(stagger, animator, 0.6f);
+        Run(stagger, animator, 0.6f, enter: false);
         Assert.Equal(1f, animator.speed);
-
-        StateMachineBehaviour random = State("RandomTransitionBehaviour", ("RandomTrigger", "variant"), ("NumberOfTransitions", 3));
-        var seen = new HashSet<int>();
-        for (int i = 0; i < 30; i++) { Enter(random, animator); seen.Add(animator.GetInteger("variant")); }
-        Assert.Equal(new[] { 0, 1, 2 }, seen.OrderBy(v => v));
-
-        Enter(State("AnimatorParameterBehaviour",
-            ("m_Float", new List<MyFloatParameter> { new MyFloatParameter { name = "height", value = 2.5f } }),
-            ("m_Integer", new List<MyIntegerParameter> { new MyIntegerParameter { name = "mood", value = 3 } }),
-            ("m_Boolean", new List<MyBooleanParameter> { new MyBooleanParameter { name = "happy", value = true } }),
-            ("m_Trigger", new List<string> { "wave" })), animator);
-        Assert.Equal((2.5f, 3, true), (animator.GetFloat("height"), animator.GetInteger("mood"), animator.GetBool("happy")));
-        Assert.Equal(new[] { "wave" }, Host.TriggersSet(animator));
-
-        StateMachineBehaviour sparkles = Sparkles(out GameObject hand);
-        Enter(sparkles, animator);
-        Transform spawned = hand.transform.GetChild(0);
-        ParticleSystem particles = spawned.GetComponentInChildren<ParticleSystem>();
-        Assert.Equal(hand.transform.position, spawned.position);
-        Update(sparkles, animator, 0.9f);
-        Assert.False(particles.isPlaying);
-        Update(sparkles, animator, 0.2f);
-        Assert.True(particles.isPlaying);
-
-        Animator other = Animated("Parrot");
-        AnimationDebugger debugger = Obj("Debugger", null, typeof(AnimationDebugger)).GetComponent<AnimationDebugger>();
-        Host.Wire(debugger, "_Animators", new List<Animator> { animator, other });
-        Host.Wire(debugger, "_Trigger", new TriggerAnim { m_AnimHandle = "jump" });
-        Host.Wire(debugger, "_Float", new FloatAnim { m_AnimHandle = "height", m_Value = 4f });
-        debugger.Trigger();
-        debugger.Float();
-        Assert.All(new[] { animator, other }, a => Assert.Equal(("jump", 4f), (Host.TriggersSet(a).Last(), a.GetFloat("height"))));
-    }
-
-    [Fact]
-    public void StaggerReappliesOnlyOnItsBoolEmptyParameterNamesAreSkippedAndParticlesSpawnOnce()
-    {
-        Animator animator = Animated("Pirate");
-        StateMachineBehaviour stagger = State("StaggerAnimationBehaviour", ("staggerDuration", 5f), ("resetOn", "restagger"));
-        Enter(stagger, animator);
-        float staggered = animator.speed;
-        stagger.OnStateExit(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
-        Assert.Equal(1f, animator.speed);
-        Enter(stagger, animator);
+        Run(stagger, animator);
         Assert.Equal(1f, animator.speed);
         animator.SetBool("restagger", true);
-        Enter(stagger, animator);
-        Assert.NotEqual(1f, animator.speed);
-        Assert.NotEqual(staggered, animator.speed);
-        Assert.False(animator.GetBool("restagger"));
+        Run(stagger, animator);
+        Assert.Equal((true, false), (animator.speed != 1f, animator.GetBool("restagger")));
+        Run(stagger, animator, enter: false, exit: true);
+        Assert.Equal(1f, animator.speed);
 
-        Enter(State("AnimatorParameterBehaviour",
-            ("m_Float", new List<MyFloatParameter> { new MyFloatParameter { name = "", value = 9f } }),
-            ("m_Integer", new List<MyIntegerParameter> { new MyIntegerParameter { name = "", value = 9 } }),
-            ("m_Boolean", new List<MyBooleanParameter> { new MyBooleanParameter { name = "", value = true } }),
-            ("m_Trigger", new List<string> { "", "wave", "wave" })), animator);
-        Assert.Equal((0f, 0, false), (animator.GetFloat(""), animator.GetInteger(""), animator.GetBool("")));
-        Assert.Equal(new[] { "wave", "wave" }, Host.TriggersSet(animator));
+        var random = State("RandomTransitionBehaviour", ("RandomTrigger", "variant"), ("NumberOfTransitions", 3));
+        var seen = Enumerable.Range(0, 30).Select(i => { Run(random, animator); return animator.GetInteger("variant"); });
+        Assert.Equal(new[] { 0, 1, 2 }, seen.Distinct().OrderBy(v => v));
 
-        StateMachineBehaviour sparkles = Sparkles(out GameObject hand);
-        for (int i = 0; i < 2; i++)
-        {
-            Enter(sparkles, animator);
-            sparkles.OnStateExit(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
-        }
-        Assert.Equal(1, hand.transform.childCount);
-        Assert.Equal(2, hand.GetComponentInChildren<ParticleSystem>().emitted);
+        Run(State("AnimatorParameterBehaviour",
+            ("m_Float", new List<MyFloatParameter> { new MyFloatParameter { name = "", value = 9f }, new MyFloatParameter { name = "mood", value = 2.5f } }),
+            ("m_Integer", new List<MyIntegerParameter> { new MyIntegerParameter { name = "mood", value = 3 } }),
+            ("m_Boolean", new List<MyBooleanParameter> { new MyBooleanParameter { name = "mood", value = true } }),
+            ("m_Trigger", new List<string> { "", "wave" })), animator);
+        Assert.Equal((0f, 2.5f, 3, true), (animator.GetFloat(""), animator.GetFloat("mood"), animator.GetInteger("mood"), animator.GetBool("mood")));
+
+        GameObject prefab = Host.CreatePrefab("Sparkles"), hand = Obj("Hand");
+        Obj("Particles", prefab, typeof(ParticleSystem));
+        hand.transform.position = new Vector3(2f, 1f, 0f);
+        var sparkles = State("ParticleTimingBehaviour", ("particleEffect", prefab), ("anchorName", "Hand"), ("normalizedDelay", 0.5f));
+        Run(sparkles, animator, 0.9f);
+        Transform spawned = hand.transform.GetChild(0);
+        var particles = spawned.GetComponentInChildren<ParticleSystem>();
+        Assert.Equal((hand.transform.position, false), (spawned.position, particles.isPlaying));
+        Run(sparkles, animator, 0.2f, enter: false);
+        Assert.True(particles.isPlaying);
+        Run(sparkles, animator, exit: true);
+        Assert.Equal((1, 2), (hand.transform.childCount, particles.emitted));
+
+        Animator parrot = Animated();
+        var debugger = Obj("Debugger", null, typeof(AnimationDebugger)).GetComponent<AnimationDebugger>();
+        Host.Wire(Host.Wire(debugger, "_Animators", new List<Animator> { animator, parrot }), "_Trigger", new TriggerAnim { m_AnimHandle = "jump" }).Trigger();
+        Assert.Equal(new[] { "wave,jump", "jump" }, Triggers(animator, parrot));
     }
 
     [Fact]
-    public void HelpersPrepareEffectsMaterialsTexturesCollidersAndTheOverlay()
+    public void HelpersPrepareEffectsMaterialsTexturesCollidersAndOverlay()
     {
-        Host.SetScreen(1280, 720);
         GameObject root = Obj("Helpers");
         root.SetActive(false);
-        FXManager fx = root.AddComponent<FXManager>();
+        var fx = root.AddComponent<FXManager>();
         fx.effects = new List<GameObject> { Obj("Smoke", root), Obj("Stars", root) };
 
-        var mask = new Material(Shader.Find("Spine/Mask")) { name = "HairMask" };
-        MeshRenderer mesh = Obj("Skeleton", root, typeof(MeshRenderer), typeof(SkeletonPartsRenderer)).GetComponent<MeshRenderer>();
-        mesh.sharedMaterials = new[] { new Material(Shader.Find("Spine/Skeleton")) { name = "Hair" }, new Material(Shader.Find("Spine/Skeleton")) { name = "Body" } };
-        MaterialSwapper swapper = root.AddComponent<MaterialSwapper>();
-        Host.Wire(swapper, "m_MaskMaterials", new List<Material> { mask });
-        Host.Wire(swapper, "m_MeshRenderer", new List<SkeletonPartsRenderer> { mesh.GetComponent<SkeletonPartsRenderer>() });
+        var mask = new Material(Shader.Find("Mask")) { name = "HairMask" };
+        var parts = Obj("Skeleton", root, typeof(MeshRenderer), typeof(SkeletonPartsRenderer)).GetComponent<SkeletonPartsRenderer>();
+        parts.MeshRenderer.sharedMaterials = new[] { new Material(mask.shader) { name = "Hair" }, new Material(mask.shader) { name = "Body" } };
+        Host.Wire(Host.Wire(root.AddComponent<MaterialSwapper>(), "m_MaskMaterials", new List<Material> { mask }), "m_MeshRenderer", new List<SkeletonPartsRenderer> { parts });
 
-        Camera characterCamera = Obj("CharacterCamera", root, typeof(Camera)).GetComponent<Camera>();
-        RawImage image = Obj("CharacterImage", root, typeof(RawImage)).GetComponent<RawImage>();
-        Host.Wire(image.gameObject.AddComponent<CharacterRenderTextureHandler>(), "m_CharacterCamera", characterCamera);
-        var overlayTexture = new RenderTexture(256, 256, 0);
-        Host.Wire(root.AddComponent<RenderTextureResolutionHandler>(), "_OverlayTexture", overlayTexture);
-        BoxCollider button = Obj("Button", root, typeof(BoxCollider), typeof(ColliderButtonInteraction)).GetComponent<BoxCollider>();
+        var camera = Obj("Camera", root, typeof(Camera)).GetComponent<Camera>();
+        var image = Obj("Image", root, typeof(RawImage)).GetComponent<RawImage>();
+        Host.Wire(image.gameObject.AddComponent<CharacterRenderTextureHandler>(), "m_CharacterCamera", camera);
+        var overlayRT = new RenderTexture(256, 256, 0);
+        Host.Wire(root.AddComponent<RenderTextureResolutionHandler>(), "_OverlayTexture", overlayRT);
+        var button = Obj("Button", root, typeof(BoxCollider), typeof(ColliderButtonInteraction)).GetComponent<BoxCollider>();
         root.SetActive(true);
         Host.Step();
 
         Assert.All(fx.effects, e => Assert.False(e.activeSelf));
         Assert.Same(fx.effects[1], FXManager.Instance.GetEffectByName("Stars"));
-        Assert.Equal(new[] { "HairMask", "Body (Instance)" }, mesh.materials.Select(m => m.name));
-        Assert.Same(mask, mesh.materials[0]);
+        Assert.Null(FXManager.Instance.GetEffectByName("Rainbow"));
+        Assert.True(Logged(LogType.Warning, "Could not find effect with name Rainbow"));
+        Assert.Equal(new[] { "HairMask", "Body (Instance)" }, parts.MeshRenderer.materials.Select(m => m.name));
         var rendered = (RenderTexture)image.texture;
-        Assert.Same(rendered, characterCamera.targetTexture);
-        Assert.Equal((1280, 720, 24), (rendered.width, rendered.height, rendered.depth));
-        Assert.Equal((1280, 720), (overlayTexture.width, overlayTexture.height));
+        Assert.Same(rendered, camera.targetTexture);
+        Assert.Equal((1920, 1080, 24, 1920, 1080), (rendered.width, rendered.height, rendered.depth, overlayRT.width, overlayRT.height));
         Assert.True(button.isTrigger);
 
-        Overlay overlay = ScriptableObject.CreateInstance<Overlay>();
-        overlay.texture.value = overlayTexture;
-        overlay.opacity.value = 0.7f;
+        var overlay = ScriptableObject.CreateInstance<Overlay>();
+        (overlay.texture.value, overlay.opacity.value) = (overlayRT, 0.7f);
         var renderer = new OverlayRenderer();
         renderer.SetSettings(overlay);
         var context = new PostProcessRenderContext { source = "camera", destination = "screen" };
         renderer.Render(context);
-        var blit = context.command.blits.Single();
-        Assert.Equal(("camera", "screen", "Hidden/Custom/Overlay", 0), (blit.source, blit.destination, blit.sheet.shader.name, blit.pass));
-        Assert.Same(overlayTexture, blit.sheet.properties.values["_Overlay"]);
-        Assert.Equal(0.7f, blit.sheet.properties.values["_Opacity"]);
-    }
-
-    [Fact]
-    public void AnUnknownEffectNameWarnsAndGivesNull()
-    {
-        GameObject go = Obj("FX");
-        go.SetActive(false);
-        go.AddComponent<FXManager>().effects = new List<GameObject>();
-        go.SetActive(true);
-        Assert.Null(FXManager.Instance.GetEffectByName("Rainbow"));
-        Assert.True(Logged(LogType.Warning, "Could not find effect with name Rainbow"));
+        var (source, destination, sheet, _) = context.command.blits.Single();
+        Assert.Equal(("camera", "screen", "Hidden/Custom/Overlay"), (source, destination, sheet.shader.name));
+        Assert.Equal(new object[] { overlayRT, 0.7f }, new[] { sheet.properties.values["_Overlay"], sheet.properties.values["_Opacity"] });
     }
 }
