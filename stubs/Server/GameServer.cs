@@ -47,10 +47,18 @@ namespace GameServerStandIn
         void Answer(HttpListenerContext context)
         {
             string path = context.Request.Url.AbsolutePath;
+            string statuses = Path.Combine(m_DataFolder, "statuses.json");
+            int status;
+            if (File.Exists(statuses) && Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, int>>(File.ReadAllText(statuses)).TryGetValue(path, out status))
+            {
+                context.Response.StatusCode = status;
+                return;
+            }
             string file = null, type = "application/json";
             if (path == "/api/clients") file = "clients.json";
             else if (path == "/api/translations")
                 file = "translations_" + Path.GetFileName(context.Request.Headers["LanguageCode"] ?? "en") + ".json";
+            else if (path.StartsWith("/api/")) file = Path.GetFileName(path) + ".json";
             else if (path.StartsWith("/images/")) { file = Path.Combine("images", Path.GetFileName(path)); type = "image/png"; }
 
             string full = file == null ? null : Path.Combine(m_DataFolder, file);

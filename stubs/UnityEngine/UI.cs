@@ -10,19 +10,22 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
-    /// <summary>Listeners added in code or, in a scene, wired in the inspector (here: added by the host).</summary>
+    /// <summary>Listeners added in code or, in a scene, wired in the inspector (here: added by the host).
+    /// Serializable as in Unity: a clone gets its own event, holding the listeners the original held.</summary>
+    [System.Serializable]
     public class UnityEvent
     {
-        readonly List<UnityAction> m_Listeners = new List<UnityAction>();
+        List<UnityAction> m_Listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { m_Listeners.Add(call); }
         public void RemoveListener(UnityAction call) { m_Listeners.Remove(call); }
         public void RemoveAllListeners() { m_Listeners.Clear(); }
         public void Invoke() { foreach (UnityAction a in m_Listeners.ToArray()) a(); }
     }
 
+    [System.Serializable]
     public class UnityEvent<T0>
     {
-        readonly List<UnityAction<T0>> m_Listeners = new List<UnityAction<T0>>();
+        List<UnityAction<T0>> m_Listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { m_Listeners.Add(call); }
         public void RemoveListener(UnityAction<T0> call) { m_Listeners.Remove(call); }
         public void RemoveAllListeners() { m_Listeners.Clear(); }
@@ -71,7 +74,7 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { }
+        [System.Serializable] public class ButtonClickedEvent : UnityEvent { }
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 }
