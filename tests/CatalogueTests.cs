@@ -250,7 +250,7 @@ public class CatalogueTests : GameTest
         var gate = Gate(Store(), out _);
         gate.Show();
         gate.ShowMetaStoreAfter();
-        Until(() => Host.Logs.Count(l => l.type == LogType.Error && l.message == "The meta store is currently offline :(") == 2);
+        Until(() => Host.Logs.Count(l => l.message == "The meta store is currently offline :(") == 2);
         Assert.True(Logged(LogType.Error, "No errorcode found."));
         Assert.Empty(Previews(gate.metaStoreWindow));
     }

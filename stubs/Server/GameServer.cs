@@ -2,6 +2,8 @@
 // the game asks, from the data files beside it: GET /api/clients (the app catalogue),
 // GET /api/translations (key/value pairs for the LanguageCode header's language) and the images
 // the catalogue names (blank placeholder PNGs). POST is answered like GET; any other path is 404.
+// Any other /api/<name> answers Data/<name>.json when there is one; Data/statuses.json names paths
+// the server refuses, with the status it answers them with (e.g. 401 Unauthorized).
 using System;
 using System.IO;
 using System.Net;
