@@ -29,12 +29,13 @@ public class ShowOnVictory : MonoBehaviour, TimingEvents.ITimingEventListener<Ti
     }
 
     public void Notify (TimingEvents.GameTimingEvent timing) {
-        // No case acts yet, so Appear is never called from here.
+        // VictoryShowGui shows the object after its delay; Invoke also runs while it is inactive.
         switch (timing){
         case TimingEvents.GameTimingEvent.Victory: {
                 break;
             }
         case TimingEvents.GameTimingEvent.VictoryShowGui: {
+                Invoke("Appear", delay);
                 break;
             }
         case TimingEvents.GameTimingEvent.VictoryFinished: {
