@@ -175,5 +175,6 @@ public class HideAndSeekTests : GameTest
         Host.Run(4.9f);
         Assert.Equal("Sc_Game_HideAndSeek", SceneManager.GetActiveScene().name);
         RunUntil("Sc_Menu_Worldmap");
+        NoErrors();
     }
 }
