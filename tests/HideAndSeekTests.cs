@@ -177,4 +177,91 @@ public class HideAndSeekTests : GameTest
         RunUntil("Sc_Menu_Worldmap");
         NoErrors();
     }
+
+    [Fact]
+    public void TightCandidateListsNeverGiveAnAnimalTwiceAndLeaveNoSpotEmpty()
+    {
+        A[][] tight = { new[] { A.Mouse, A.Owl }, new[] { A.Mouse, A.Snail }, new[] { A.Mouse, A.Snail }, new[] { A.Owl, A.Crab, A.Bug } };
+        for (int roll = 0; roll < 30; roll++)
+        {
+            Scene s = Build(tight);
+            Host.Step();
+            Assert.Equal(4, s.spots.Where(spot => spot.m_HidingCharacter != null).Select(spot => spot.m_HidingCharacter.gameObject.name).Distinct().Count());
+            Object.Destroy(s.root);
+            Host.Step();
+        }
+    }
+
+    [Fact]
+    public void TheFirstTapNeverFindsThePigAndDebugFlagsCountOnlyWhenEnabled()
+    {
+        A[][] four = { new[] { A.Mouse }, new[] { A.Owl }, new[] { A.Snail }, new[] { A.Crab } };
+        Scene s = null;
+        for (int roll = 0; roll < 20; roll++)
+        {
+            if (s != null) Object.Destroy(s.root);
+            s = Build(four, new HideAndSeekDebugOptions { spawnPigImmediately = true, preventExitGame = true }, 1);
+            Host.Run(2.2f);
+            HidingSpot tapped = s.spots[roll % 4];
+            TapOn(tapped);
+            Assert.False(tapped.m_IsPig);
+            Assert.NotNull(tapped.m_HidingCharacter);
+            Assert.Equal(1, s.spots.Count(spot => spot.m_IsPig));
+            Assert.Equal(1, s.spots.Count(spot => spot.m_HidingCharacter == null));
+        }
+        TimingEventManager<GameTimingEvent>.Instance.Broadcast(GameTimingEvent.ExitGame);
+        Host.Run(5.1f);
+        Assert.Equal("Sc_Menu_Worldmap", SceneManager.GetActiveScene().name);
+
+        s = Build(four, new HideAndSeekDebugOptions { enabled = true, spawnPigImmediately = true, preventExitGame = true });
+        Host.Run(2.2f);
+        TapOn(s.spots[1]);
+        Assert.True(s.spots[1].m_IsPig);
+        Assert.False(s.spots[1].GetComponent<PolygonCollider2D>().enabled);
+        TimingEventManager<GameTimingEvent>.Instance.Broadcast(GameTimingEvent.ExitGame);
+        Host.Run(6f);
+        Assert.True(s.root != null);
+    }
+
+    [Fact]
+    public void OnA4To3ScreenTheIntroPlaysInOrderAndIgnoresTapsUntilThePigHides()
+    {
+        Host.SetScreen(1024, 768);
+        Scene s = Build(Three);
+        Assert.False(s.wideCamera.gameObject.activeSelf);
+        Host.Run(0.2f);
+        for (int phase = 0; phase < 4; phase++)
+        {
+            TapOn(s.spots[0]);
+            TapOn(s.dummy);
+            Assert.Equal(new[] { "INTRO" }, Host.TriggersSet(s.narrowCamera));
+            Assert.Equal(new[] { "WAVE", "RUNAWAY" }.Take(phase), Host.TriggersSet(s.pig));
+            Assert.Equal(phase == 3, Count(s.bonnie, "COUNTDOWN") == 1);
+            Assert.Equal(0, Count(s.spots[0], "Open") + Count(s.dummy, "Open"));
+            Assert.DoesNotContain(s.spots, spot => spot.m_IsPig);
+            Host.Run(0.5f - 4f / 60f);
+        }
+        Assert.False(s.pig.gameObject.activeSelf);
+        TapOn(s.spots[0]);
+        Assert.Equal(1, Count(s.spots[0], "Open"));
+    }
+
+    [Fact]
+    public void HintsPointAtThePigsSpotTenSecondsAfterTheFirstTapThenEveryFiveUntilItIsFound()
+    {
+        Scene s = Build(Three);
+        Host.Run(2.5f);
+        TapOn(s.spots[0]);
+        HidingSpot pigSpot = s.spots.Single(spot => spot.m_IsPig);
+        int before = Count(pigSpot, "Hint"), all = s.spots.Sum(spot => Count(spot, "Hint"));
+        foreach (var (seconds, hints) in new[] { (9.9f, 0), (0.2f, 1), (4.8f, 1), (0.2f, 2) })
+        {
+            Host.Run(seconds);
+            Assert.Equal(before + hints, Count(pigSpot, "Hint"));
+        }
+        Assert.Equal(all + 2, s.spots.Sum(spot => Count(spot, "Hint")));
+        TapOn(pigSpot);
+        Host.Run(20f);
+        Assert.Equal(before + 2, Count(pigSpot, "Hint"));
+    }
 }
