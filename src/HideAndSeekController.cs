@@ -398,7 +398,7 @@ public class HideAndSeekController : BaseController, ITimingEventListener<GameTi
             if(_HintDelta > _TimeUntilHints) {
                 // Subtracting _TimeBetweenHints keeps the timer above the threshold minus that
                 // amount: with 10 and 5 the first hint comes at 10 s idle, then every 5 s. Idle
-                // time is counted from game start and is never reset by taps.
+                // time counts from the first tap, which hides the pig, and is never reset by taps.
                 _HintDelta -= _TimeBetweenHints;
                 m_PigController.ShowHint();
             }
