@@ -1,0 +1,201 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Lean.Touch;
+using TimingEvents;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Sound = AudioManager.Sound;
+
+public class PuzzleTests : GameTest
+{
+    class Scene
+    {
+        public PuzzleController puzzle;
+        public ShipBreakController breaker;
+        public Animator ship, main;
+        public GameObject outro;
+        public List<PuzzlePieceController> pieces = new List<PuzzlePieceController>();
+        public List<PuzzleAnimationController> parts = new List<PuzzleAnimationController>();
+    }
+
+    static GameObject Square(string name, GameObject parent, string layer)
+    {
+        GameObject go = Obj(name, parent, typeof(PolygonCollider2D));
+        go.layer = LayerMask.NameToLayer(layer);
+        go.GetComponent<PolygonCollider2D>().points = new[] { new Vector2(-.5f, -.5f), new Vector2(.5f, -.5f), new Vector2(.5f, .5f), new Vector2(-.5f, .5f) };
+        return go;
+    }
+
+    static object Nested(Type owner, string type, params (string field, object value)[] fields)
+    {
+        object value = Activator.CreateInstance(owner.GetNestedType(type, BindingFlags.NonPublic), true);
+        foreach (var f in fields) Host.Wire(value, f.field, f.value);
+        return value;
+    }
+
+    static object Reaction(string trigger, Sound sound = Sound.None)
+    {
+        return Nested(typeof(PuzzleCharacterController), "Reaction", ("trigger", trigger), ("sound", sound));
+    }
+
+    /// <summary>The puzzle scene: one piece controller a piece index, parts[0] is the ship, the others use their break animation or not.</summary>
+    static Scene Build(int locations, int[][] parts, bool breakAnimation = true, int[] exclusive = null, float hintsAfter = 10f, float maxDrop = 5f)
+    {
+        var s = new Scene();
+        BootScene.MainCamera();
+        Obj("LeanTouch", null, typeof(LeanTouch));
+        GameObject root = Obj("Puzzle");
+        root.SetActive(false);
+        s.puzzle = root.AddComponent<PuzzleController>();
+
+        GameObject pieces = Obj("Pieces", root);
+        int count = parts.Sum(p => p.Length);
+        for (int i = 0; i < count; i++)
+        {
+            PuzzlePieceController pc = Obj("Piece" + i, pieces, typeof(PuzzlePieceController)).GetComponent<PuzzlePieceController>();
+            pc.transform.position = new Vector3(2f * i - count, 2f, 0f);
+            pc.m_Piece = Obj("Piece", pc.gameObject, typeof(SpriteRenderer));
+            Square("Collider", pc.m_Piece, "PuzzlePiece");
+            pc.m_Slot = Square("Slot", pc.gameObject, "PuzzleSlot");
+            pc.m_Decoration = Obj("Decoration", pc.gameObject);
+            pc.m_Hint = Obj("Hint", pc.gameObject, typeof(Animator), typeof(SpriteRenderer), typeof(PuzzlePieceHint)).GetComponent<PuzzlePieceHint>();
+            pc.m_CorrectSound = Sound.Ship_PieceSlotCorrect;
+            s.pieces.Add(pc);
+        }
+
+        GameObject floating = Obj("FloatingLocations", root, typeof(FloatingLocationController));
+        for (int i = 0; i < locations; i++)
+        {
+            GameObject location = Obj("Location" + i, floating);
+            location.transform.position = new Vector3(2f * i - locations, -2f, 0f);
+            GameObject spot = Obj("Float", location, typeof(Animator), typeof(FloatingWaterlineController));
+            GameObject line = Obj("Waterline", location, typeof(SpriteRenderer));
+            line.GetComponent<SpriteRenderer>().sortingOrder = 5;
+            Host.Wire(spot.GetComponent<FloatingWaterlineController>(), "waterline", line.GetComponent<SpriteRenderer>());
+        }
+
+        GameObject shipContainer = Obj("Ship", root);
+        GameObject shipAnimation = Obj("ShipAnimation", shipContainer, typeof(Animator), typeof(ShipBreakController));
+        s.ship = shipAnimation.GetComponent<Animator>();
+        s.ship.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("intro", 2f), new AnimationClip("outro", 3f));
+        s.ship.Play("intro");
+        s.breaker = shipAnimation.GetComponent<ShipBreakController>();
+        Host.Wire(s.breaker, "_PuzzleController", s.puzzle);
+        for (int k = 0; k < parts.Length; k++)
+        {
+            PuzzleAnimationController part = Obj("Part" + k, shipContainer, typeof(PuzzleAnimationController)).GetComponent<PuzzleAnimationController>();
+            part._PuzzlePieceControllers.AddRange(parts[k].Select(i => s.pieces[i]));
+            part.m_Animator = Obj("Animation", part.gameObject, typeof(Animator)).GetComponent<Animator>();
+            part.m_IntroAnimationPart = Obj("Intro", part.gameObject);
+            part.m_IsShip = k == 0;
+            Host.Wire(part, "_UseBreakAnimation", breakAnimation || k == 0);
+            Host.Wire(part, "_Subanimators", new List<Animator> { Obj("Sub", part.gameObject, typeof(Animator), typeof(PuzzleAnimator)).GetComponent<Animator>() });
+            Host.Wire(part, "_CharacterAnimators", new List<Animator> { Obj("Character", Obj("Spot", part.gameObject), typeof(Animator)).GetComponent<Animator>() });
+            Host.Wire(part, "_CompleteSound", Sound.Ship_HullCorrect);
+            s.parts.Add(part);
+        }
+
+        GameObject characters = Obj("Characters", root);
+        GameObject main = Obj("Main", characters, typeof(Animator));
+        s.main = main.GetComponent<Animator>();
+        PuzzleCharacterController character = main.AddComponent<PuzzleCharacterController>();
+        Host.Wire(character, "crashReaction", Reaction("CRASH"));
+        Host.Wire(character, "rightGuessReaction", Reaction("RIGHT"));
+        Host.Wire(character, "wrongGuessReaction", Reaction("WRONG"));
+        Host.Wire(character, "victoryReaction", Reaction("VICTORY", Sound.Ship_FrogVictory));
+        Type sideType = typeof(CharacterManager).Assembly.GetType("PuzzleSideCharacterController");
+        var sides = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(sideType));
+        sides.Add(Obj("Side", characters, typeof(Animator)).AddComponent(sideType));
+        CharacterManager manager = characters.AddComponent<CharacterManager>();
+        Host.Wire(manager, "mainCharacter", character);
+        Host.Wire(manager, "sideCharacters", sides);
+        Host.Wire(manager, "sideCharacterSounds", Nested(typeof(CharacterManager), "SideCharacterSounds", ("crash", Sound.Ship_ShipCrash)));
+
+        s.outro = Obj("Outro", root);
+        GameObject reset = Obj("ResetHeight", root);
+        reset.transform.position = new Vector3(0f, -3f, 0f);
+        Host.Wire(s.puzzle, "_PuzzlePieceContainer", pieces.transform);
+        Host.Wire(s.puzzle, "_FloatingLocationContainer", floating.transform);
+        Host.Wire(s.puzzle, "_ShipContainer", shipContainer.transform);
+        Host.Wire(s.puzzle, "_ResetHeight", reset.transform);
+        Host.Wire(s.puzzle, "_ShipAnimator", s.ship);
+        Host.Wire(s.puzzle, "_SplashPrefab", Host.CreatePrefab("Splash"));
+        Host.Wire(s.puzzle, "_DisableOnOutro", new List<GameObject> { s.outro });
+        Host.Wire(s.puzzle, "_ExclusivePieces", (exclusive ?? new int[0]).Select(i => s.pieces[i]).ToList());
+        Host.Wire(s.puzzle, "TimeUntilHints", hintsAfter);
+        Host.Wire(s.puzzle, "_MaxDropVelocity", maxDrop);
+        root.SetActive(true);
+        return s;
+    }
+
+    /// <summary>The ship's intro: the crash event one second in, then until every piece floats.</summary>
+    static void Intro(Scene s, float after = 4.5f)
+    {
+        Host.Run(1f);
+        s.breaker.BreakParts();
+        Host.Run(after);
+    }
+
+    static void Drag(GameObject piece, Vector3 to)
+    {
+        Host.SetPointer(ScreenOf(piece.transform.position), true);
+        Host.Step();
+        Host.SetPointer(ScreenOf(to), true);
+        Host.Step();
+        Host.SetPointer(ScreenOf(to), false);
+        Host.Step();
+    }
+
+    static void Place(PuzzlePieceController pc) { Drag(pc.m_Piece, pc.m_Slot.transform.position); }
+
+    static int Count(Animator animator, string trigger) { return Host.TriggersSet(animator).Count(t => t == trigger); }
+
+    static GameManager Boot(params Sound[] sounds)
+    {
+        GameManager game = BootScene.Build("http://127.0.0.1:9");
+        for (int i = 0; i < 300 && SceneManager.GetActiveScene().name != "Sc_Menu_Main"; i++) Host.Step();
+        foreach (Sound sound in sounds)
+            ((List<AudioClip>)typeof(AudioManager).GetField("m_" + sound).GetValue(game.AudioManager)).Add(BootScene.Clip(sound.ToString()));
+        return game;
+    }
+
+    static List<string> OneShots(GameManager game)
+    {
+        return game.AudioManager.GetComponentsInChildren<AudioSource>().First(a => a.name == "m_OneShotSFXSource").oneShots.Select(o => o.clip.name).ToList();
+    }
+
+    [Fact]
+    public void PiecesPlacedOnTheirSlotsWinAndExitGameLandsInTheWorldMap()
+    {
+        GameManager game = Boot(Sound.Ship_Sailing, Sound.Ship_ShipCrash, Sound.Ship_PieceSlotCorrect, Sound.Ship_FrogVictory);
+        Scene s = Build(2, new[] { new[] { 0, 1 }, new[] { 2 } });
+        Assert.Equal(new[] { "Ship_Sailing" }, OneShots(game));
+        Assert.All(s.pieces, p => Assert.False(p.gameObject.activeSelf));
+
+        Intro(s);
+        Assert.Contains("CRASH", Host.TriggersSet(s.main));
+        Assert.Contains("Ship_ShipCrash", OneShots(game));
+        foreach (PuzzlePieceController pc in s.pieces.Where(p => p.m_ShouldBreak)) Place(pc);
+        Assert.Equal(2, OneShots(game).Count(n => n == "Ship_PieceSlotCorrect"));
+        Assert.Equal(2, Count(s.main, "RIGHT"));
+
+        Host.Run(2.1f);
+        Assert.Contains("OUTRO", Host.TriggersSet(s.ship));
+        Assert.Contains("VICTORY", Host.TriggersSet(s.main));
+        Assert.Contains("Ship_FrogVictory", OneShots(game));
+        Assert.False(s.outro.activeSelf);
+
+        s.ship.Play("outro");
+        PuzzleEventBehaviour exit = ScriptableObject.CreateInstance<PuzzleEventBehaviour>();
+        Host.Wire(exit, "timing", PuzzleTimingEvent.ExitGame);
+        Host.Wire(exit, "normalizedTime", 1f);
+        exit.OnStateExit(s.ship, s.ship.GetCurrentAnimatorStateInfo(0), 0);
+        for (int i = 0; i < 300 && SceneManager.GetActiveScene().name != "Sc_Menu_Worldmap"; i++) Host.Step();
+        Assert.Equal("Sc_Menu_Worldmap", SceneManager.GetActiveScene().name);
+        NoErrors();
+    }
+}
