@@ -198,4 +198,47 @@ public class PuzzleTests : GameTest
         Assert.Equal("Sc_Menu_Worldmap", SceneManager.GetActiveScene().name);
         NoErrors();
     }
+
+    [Fact]
+    public void APieceDroppedOffItsSlotSinksSplashesAndResurfacesAtItsOwnLocation()
+    {
+        Scene s = Build(2, new[] { new[] { 0, 1 } }, maxDrop: 0.02f);
+        Intro(s);
+        PuzzlePieceController a = s.pieces[0], b = s.pieces[1];
+        Transform spot = a.m_FloatingLocation;
+        Assert.NotSame(spot, b.m_FloatingLocation);
+        Assert.Same(spot, a.m_Piece.transform.parent);
+        Assert.Equal(1, Count(spot.GetComponent<Animator>(), "SURFACE"));
+        SpriteRenderer sprite = a.m_Piece.GetComponent<SpriteRenderer>();
+        Assert.Equal(4, sprite.sortingOrder);
+
+        Drag(a.m_Piece, b.m_Slot.transform.position);
+        Assert.Equal(1, Count(s.main, "WRONG"));
+        Assert.False(a.m_IsCompleted);
+        Assert.Null(a.m_Piece.transform.parent);
+        var ys = new List<float> { a.m_Piece.transform.position.y };
+        for (int i = 0; i < 6; i++) { Host.Step(); ys.Add(a.m_Piece.transform.position.y); }
+        float[] steps = ys.Zip(ys.Skip(1), (y0, y1) => y0 - y1).ToArray();
+        Assert.Equal(new[] { 0.0071f, 0.0107f, 0.0143f, 0.0178f, 0.02f, 0.02f }, steps.Select(d => (float)Math.Round(d, 4)));
+
+        for (int i = 0; i < 400 && sprite.enabled; i++) Host.Step();
+        Assert.True(a.m_Piece.transform.position.y <= -3f);
+        GameObject splash = GameObject.Find("Splash(Clone)");
+        Assert.Equal(a.m_Piece.transform.position, splash.transform.position);
+        Host.Run(0.6f);
+        Assert.True(splash == null);
+        Assert.False(sprite.enabled);
+        Host.Run(0.45f);
+        Assert.Same(spot, a.m_Piece.transform.parent);
+        Assert.Equal(Vector3.zero, a.m_Piece.transform.localPosition);
+        Assert.Equal(2, Count(spot.GetComponent<Animator>(), "SURFACE"));
+        Assert.True(sprite.enabled);
+        Assert.InRange(sprite.color.a, 0f, 0.1f);
+
+        // Released over open water it sinks the same way.
+        Drag(a.m_Piece, new Vector3(0f, 4f, 0f));
+        Assert.Equal(2, Count(s.main, "WRONG"));
+        Assert.Equal(0, Count(s.main, "RIGHT"));
+        NoErrors();
+    }
 }
