@@ -241,4 +241,132 @@ public class PuzzleTests : GameTest
         Assert.Equal(0, Count(s.main, "RIGHT"));
         NoErrors();
     }
+
+    [Fact]
+    public void EachRollBreaksOnePieceALocationAndAtMostOneExclusivePiece()
+    {
+        var broke = new HashSet<int>();
+        for (int seed = 0; seed < 20; seed++)
+        {
+            Host.Reset(seed);
+            Scene s = Build(2, new[] { new[] { 0, 1, 2, 3 } }, exclusive: new[] { 1, 2, 3 });
+            int[] broken = Enumerable.Range(0, 4).Where(i => s.pieces[i].m_ShouldBreak).ToArray();
+            Assert.Equal(0, broken[0]);
+            Assert.Equal(2, broken.Length);
+            broke.Add(broken[1]);
+        }
+        Assert.Equal(new[] { 1, 2, 3 }, broke.OrderBy(i => i));
+    }
+
+    [Fact]
+    public void BrokenPartsCrashWithTheirPiecesBitsAndUnbrokenPartsAreCompleteAtOnce()
+    {
+        var combinations = new HashSet<int>();
+        for (int seed = 0; seed < 8; seed++)
+        {
+            Host.Reset(seed);
+            Scene s = Build(2, new[] { new int[0], new[] { 0, 1, 2 } }, breakAnimation: false);
+            PuzzleAnimationController part = s.parts[1];
+            Animator sub = part.GetComponentInChildren<PuzzleAnimator>().GetComponent<Animator>();
+            Intro(s, 0f);
+            int bits = Enumerable.Range(0, 3).Where(i => s.pieces[i].m_ShouldBreak).Sum(i => 1 << i);
+            combinations.Add(bits);
+            Assert.Equal(bits, part.m_Animator.GetInteger("CRASHCOMBINATION"));
+            Assert.Equal(bits, sub.GetInteger("CRASHCOMBINATION"));
+            Assert.Equal(new[] { "CRASH" }, Host.TriggersSet(sub));
+            Assert.True(part.m_Animator.gameObject.activeSelf);
+            Assert.False(part.m_IntroAnimationPart.activeSelf);
+
+            // The crashed part falls into the water; the unbroken ship stays as it is.
+            sub.GetComponent<PuzzleAnimator>().HitWater();
+            Assert.False(sub.gameObject.activeSelf);
+            Assert.True(s.parts[0].m_IntroAnimationPart.activeSelf);
+            Assert.Empty(Host.TriggersSet(s.parts[0].GetComponentInChildren<PuzzleAnimator>().GetComponent<Animator>()));
+            Host.Run(1.1f);
+            Assert.False(part.m_Animator.gameObject.activeSelf);
+            Assert.Contains("CORRECT", Host.TriggersSet(s.parts[0].m_Animator));
+            PuzzlePieceController whole = s.pieces.Single(p => !p.m_ShouldBreak);
+            Assert.Empty(whole.m_Piece.GetComponentsInChildren<PolygonCollider2D>(true));
+            Assert.True(whole.m_Slot == null);
+        }
+        Assert.Equal(new[] { 3, 5, 6 }, combinations.OrderBy(b => b));
+
+        // With its break animation a part gets no bits, and a part with nothing broken is whole at once.
+        Host.Reset();
+        Scene t = Build(1, new[] { new int[0], new[] { 0 }, new[] { 1 } });
+        Intro(t, 1.1f);
+        PuzzleAnimationController broken = t.parts.Single(p => !p.m_IsShip && p._PuzzlePieceControllers[0].m_ShouldBreak), whole2 = t.parts.Single(p => p != broken && !p.m_IsShip);
+        Assert.Equal(new[] { "CRASH" }, Host.TriggersSet(broken.m_Animator));
+        Assert.Equal(0, broken.m_Animator.GetInteger("CRASHCOMBINATION"));
+        Assert.Contains("COMPLETE", Host.TriggersSet(whole2.m_Animator));
+        Assert.True(whole2.m_Animator.gameObject.activeSelf);
+        Assert.False(whole2.m_IntroAnimationPart.activeSelf);
+        Assert.False(whole2._PuzzlePieceControllers[0].m_Piece.activeSelf);
+        Assert.Contains("APPEAR", Host.TriggersSet(whole2.GetComponentsInChildren<Animator>().Last()));
+        NoErrors();
+    }
+
+    [Fact]
+    public void APartCompletesOnlyWithAllItsPiecesIn()
+    {
+        GameManager game = Boot(Sound.Ship_HullCorrect);
+        Scene s = Build(3, new[] { new[] { 2 }, new[] { 0, 1 } });
+        PuzzleAnimationController part = s.parts[1];
+        Animator character = part.GetComponentsInChildren<Animator>().Last();
+        Intro(s);
+
+        Place(s.pieces[0]);
+        Assert.True(s.pieces[0].m_IsCompleted);
+        Assert.Same(s.pieces[0].transform, s.pieces[0].m_Piece.transform.parent);
+        Assert.DoesNotContain("COMPLETE", Host.TriggersSet(part.m_Animator));
+        Assert.False(part.m_Animator.gameObject.activeSelf);
+        Assert.True(s.pieces[0].m_Piece.activeSelf);
+        Assert.True(s.pieces[0].m_Decoration.activeSelf);
+        Assert.Empty(Host.TriggersSet(character));
+        Assert.Empty(OneShots(game));
+
+        Place(s.pieces[1]);
+        Assert.Contains("COMPLETE", Host.TriggersSet(part.m_Animator));
+        Assert.True(part.m_Animator.gameObject.activeSelf);
+        Assert.False(part.m_IntroAnimationPart.activeSelf);
+        Assert.All(part._PuzzlePieceControllers, p => Assert.False(p.m_Piece.activeSelf || p.m_Decoration.activeSelf));
+        Assert.Equal(new[] { "APPEAR" }, Host.TriggersSet(character));
+        Assert.Equal(new[] { "Ship_HullCorrect" }, OneShots(game));
+        Assert.DoesNotContain("CORRECT", Host.TriggersSet(s.parts[0].m_Animator));
+        Assert.DoesNotContain("OUTRO", Host.TriggersSet(s.ship));
+
+        Place(s.pieces[2]);
+        Assert.Contains("CORRECT", Host.TriggersSet(s.parts[0].m_Animator));
+        Assert.False(s.parts[0].GetComponentInChildren<PuzzleAnimator>(true).gameObject.activeSelf);
+        NoErrors();
+    }
+
+    [Fact]
+    public void HintsComeAfterTimeWithoutARightPieceAndOnlyForMissingPieces()
+    {
+        Scene s = Build(2, new[] { new int[0], new[] { 0, 1 } }, hintsAfter: 4f);
+        Intro(s);
+        PuzzlePieceController placed = s.pieces[0], missing = s.pieces[1];
+        Animator waterline = missing.m_FloatingLocation.GetComponent<Animator>(), hint = missing.m_Hint.GetComponent<Animator>();
+        SpriteRenderer sprite = missing.m_Hint.GetComponent<SpriteRenderer>();
+        Assert.False(sprite.enabled);
+        Place(placed);
+        Host.Run(3.9f);
+        Assert.Empty(Host.TriggersSet(hint));
+
+        Host.Run(0.2f);
+        Assert.Equal(new[] { "APPEAR" }, Host.TriggersSet(hint));
+        Assert.Equal(new[] { "SURFACE", "HINT" }, Host.TriggersSet(waterline));
+        Assert.True(sprite.enabled);
+        Host.Run(2f);
+        Assert.Equal(new[] { "APPEAR", "DISAPPEAR" }, Host.TriggersSet(hint));
+        Assert.True(sprite.enabled);
+        Host.Run(1f);
+        Assert.False(sprite.enabled);
+
+        Host.Run(20f);
+        Assert.Equal(6, Count(hint, "APPEAR"));
+        Assert.Empty(Host.TriggersSet(placed.m_Hint.GetComponent<Animator>()));
+        NoErrors();
+    }
 }
