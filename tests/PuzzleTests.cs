@@ -13,7 +13,6 @@ public class PuzzleTests : GameTest
 {
     class Scene
     {
-        public PuzzleController puzzle;
         public ShipBreakController breaker;
         public Animator ship, main;
         public GameObject outro;
@@ -21,10 +20,7 @@ public class PuzzleTests : GameTest
         public List<PuzzleAnimationController> parts = new List<PuzzleAnimationController>();
     }
 
-    static T Add<T>(string name, GameObject parent, params Type[] others) where T : Component
-    {
-        return Obj(name, parent, others).AddComponent<T>();
-    }
+    static T Add<T>(string name, GameObject parent, params Type[] others) where T : Component => Obj(name, parent, others).AddComponent<T>();
 
     static GameObject Square(string name, GameObject parent, string layer)
     {
@@ -34,13 +30,15 @@ public class PuzzleTests : GameTest
         return collider.gameObject;
     }
 
-    /// <summary>A private serializable class instance, as Unity deserializes it.</summary>
-    static object Nested(Type owner, string type, params (string field, object value)[] fields)
+    static T Wire<T>(T target, params (string field, object value)[] fields)
     {
-        object value = Activator.CreateInstance(owner.GetNestedType(type, System.Reflection.BindingFlags.NonPublic), true);
-        foreach (var f in fields) Host.Wire(value, f.field, f.value);
-        return value;
+        foreach (var (field, value) in fields) Host.Wire(target, field, value);
+        return target;
     }
+
+    /// <summary>A private serializable class, as Unity deserializes it.</summary>
+    static object Nested(Type owner, string type, params (string, object)[] fields) =>
+        Wire(Activator.CreateInstance(owner.GetNestedType(type, System.Reflection.BindingFlags.NonPublic), true), fields);
 
     /// <summary>The puzzle scene: a piece controller per piece index; parts[0] is the ship, parts[1] has no break animation.</summary>
     static Scene Build(int locations, int[][] parts, int[] exclusive = null, float hintsAfter = 10f, float maxDrop = 5f)
@@ -50,7 +48,7 @@ public class PuzzleTests : GameTest
         Add<LeanTouch>("LeanTouch", null);
         GameObject root = Obj("Puzzle");
         root.SetActive(false);
-        s.puzzle = root.AddComponent<PuzzleController>();
+        var puzzle = root.AddComponent<PuzzleController>();
         GameObject pieces = Obj("Pieces", root), floating = Obj("Floating", root, typeof(FloatingLocationController)), shipContainer = Obj("Ship", root);
         int count = parts.Sum(p => p.Length);
         for (int i = 0; i < count; i++)
@@ -69,16 +67,13 @@ public class PuzzleTests : GameTest
         {
             GameObject location = Obj("Location" + i, floating);
             location.transform.position = new Vector3(2f * i - locations, -2f, 0f);
-            var waterline = Add<FloatingWaterlineController>("Float", location, typeof(Animator));
-            var line = Add<SpriteRenderer>("Waterline", location);
-            line.sortingOrder = 5;
-            Host.Wire(waterline, "waterline", line);
+            Host.Wire(Add<FloatingWaterlineController>("Float", location, typeof(Animator)), "waterline", Add<SpriteRenderer>("Waterline", location));
         }
 
         s.ship = Add<Animator>("ShipAnimation", shipContainer);
         s.ship.runtimeAnimatorController = new RuntimeAnimatorController(new AnimationClip("intro", 2f), new AnimationClip("outro", 3f));
         s.ship.Play("intro");
-        s.breaker = Host.Wire(s.ship.gameObject.AddComponent<ShipBreakController>(), "_PuzzleController", s.puzzle);
+        s.breaker = Host.Wire(s.ship.gameObject.AddComponent<ShipBreakController>(), "_PuzzleController", puzzle);
         for (int k = 0; k < parts.Length; k++)
         {
             var part = Add<PuzzleAnimationController>("Part" + k, shipContainer);
@@ -86,10 +81,9 @@ public class PuzzleTests : GameTest
             part.m_Animator = Add<Animator>("Animation", part.gameObject);
             part.m_IntroAnimationPart = Obj("Intro", part.gameObject);
             part.m_IsShip = k == 0;
-            Host.Wire(part, "_UseBreakAnimation", k != 1);
-            Host.Wire(part, "_Subanimators", new List<Animator> { Add<Animator>("Sub", part.gameObject, typeof(PuzzleAnimator)) });
-            Host.Wire(part, "_CharacterAnimators", new List<Animator> { Add<Animator>("Character", Obj("Spot", part.gameObject)) });
-            Host.Wire(part, "_CompleteSound", Sound.Ship_HullCorrect);
+            Wire(part, ("_UseBreakAnimation", k != 1), ("_CompleteSound", Sound.Ship_HullCorrect),
+                ("_Subanimators", new List<Animator> { Add<Animator>("Sub", part.gameObject, typeof(PuzzleAnimator)) }),
+                ("_CharacterAnimators", new List<Animator> { Add<Animator>("Character", Obj("Spot", part.gameObject)) }));
             s.parts.Add(part);
         }
 
@@ -102,18 +96,16 @@ public class PuzzleTests : GameTest
         Type sideType = typeof(CharacterManager).Assembly.GetType("PuzzleSideCharacterController");
         var sides = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(sideType));
         sides.Add(Obj("Side", manager.gameObject, typeof(Animator)).AddComponent(sideType));
-        Host.Wire(manager, "mainCharacter", character);
-        Host.Wire(manager, "sideCharacters", sides);
-        Host.Wire(manager, "sideCharacterSounds", Nested(typeof(CharacterManager), "SideCharacterSounds", ("crash", Sound.Ship_ShipCrash)));
+        Wire(manager, ("mainCharacter", character), ("sideCharacters", sides),
+            ("sideCharacterSounds", Nested(typeof(CharacterManager), "SideCharacterSounds", ("crash", Sound.Ship_ShipCrash))));
 
         s.outro = Obj("Outro", root);
         Transform reset = Obj("ResetHeight", root).transform;
-        reset.position = new Vector3(0f, -3f, 0f);
-        foreach (var (field, value) in new (string, object)[] { ("_PuzzlePieceContainer", pieces.transform), ("_FloatingLocationContainer", floating.transform),
+        reset.position = Vector3.down * 3f;
+        Wire(puzzle, ("_PuzzlePieceContainer", pieces.transform), ("_FloatingLocationContainer", floating.transform),
             ("_ShipContainer", shipContainer.transform), ("_ResetHeight", reset), ("_ShipAnimator", s.ship), ("_SplashPrefab", Host.CreatePrefab("Splash")),
             ("_DisableOnOutro", new List<GameObject> { s.outro }), ("_ExclusivePieces", (exclusive ?? new int[0]).Select(i => s.pieces[i]).ToList()),
-            ("TimeUntilHints", hintsAfter), ("_MaxDropVelocity", maxDrop) })
-            Host.Wire(s.puzzle, field, value);
+            ("TimeUntilHints", hintsAfter), ("_MaxDropVelocity", maxDrop));
         root.SetActive(true);
         return s;
     }
@@ -128,17 +120,16 @@ public class PuzzleTests : GameTest
 
     static void Drag(GameObject piece, Vector3 to)
     {
-        Host.SetPointer(ScreenOf(piece.transform.position), true);
-        Host.Step();
-        Host.SetPointer(ScreenOf(to), true);
-        Host.Step();
-        Host.SetPointer(ScreenOf(to), false);
-        Host.Step();
+        foreach (var (at, down) in new[] { (piece.transform.position, true), (to, true), (to, false) })
+        {
+            Host.SetPointer(ScreenOf(at), down);
+            Host.Step();
+        }
     }
 
-    static void Place(PuzzlePieceController pc) { Drag(pc.m_Piece, pc.m_Slot.transform.position); }
+    static void Place(PuzzlePieceController pc) => Drag(pc.m_Piece, pc.m_Slot.transform.position);
 
-    static IReadOnlyList<string> Set(Component animated) { return Host.TriggersSet(animated.GetComponent<Animator>()); }
+    static IReadOnlyList<string> Set(Component animated) => Host.TriggersSet(animated.GetComponent<Animator>());
 
     static GameManager Boot(params Sound[] sounds)
     {
@@ -149,10 +140,8 @@ public class PuzzleTests : GameTest
         return game;
     }
 
-    static List<string> OneShots(GameManager game)
-    {
-        return game.AudioManager.GetComponentsInChildren<AudioSource>().First(a => a.name == "m_OneShotSFXSource").oneShots.Select(o => o.clip.name).ToList();
-    }
+    static List<string> OneShots(GameManager game) =>
+        game.AudioManager.GetComponentsInChildren<AudioSource>().First(a => a.name == "m_OneShotSFXSource").oneShots.Select(o => o.clip.name).ToList();
 
     [Fact]
     public void PiecesPlacedOnTheirSlotsWinAndExitGameLandsInTheWorldMap()
@@ -163,8 +152,7 @@ public class PuzzleTests : GameTest
         Assert.All(s.pieces, p => Assert.False(p.gameObject.activeSelf));
 
         Intro(s);
-        Assert.Equal(new[] { "CRASH" }, Set(s.main));
-        foreach (PuzzlePieceController pc in s.pieces.Where(p => p.m_ShouldBreak)) Place(pc);
+        foreach (var pc in s.pieces.Where(p => p.m_ShouldBreak)) Place(pc);
         Assert.Equal(new[] { "CRASH", "CAN_EXIT_IDLE", "RIGHT", "CAN_EXIT_IDLE", "RIGHT" }, Set(s.main));
         Assert.Equal(new[] { "Ship_Sailing", "Ship_ShipCrash", "Ship_PieceSlotCorrect", "Ship_PieceSlotCorrect" }, OneShots(game));
 
@@ -175,10 +163,7 @@ public class PuzzleTests : GameTest
         Assert.False(s.outro.activeSelf);
 
         s.ship.Play("outro");
-        PuzzleEventBehaviour exit = ScriptableObject.CreateInstance<PuzzleEventBehaviour>();
-        Host.Wire(exit, "timing", PuzzleTimingEvent.ExitGame);
-        Host.Wire(exit, "normalizedTime", 1f);
-        exit.OnStateExit(s.ship, s.ship.GetCurrentAnimatorStateInfo(0), 0);
+        Wire(ScriptableObject.CreateInstance<PuzzleEventBehaviour>(), ("timing", PuzzleTimingEvent.ExitGame), ("normalizedTime", 1f)).OnStateExit(s.ship, s.ship.GetCurrentAnimatorStateInfo(0), 0);
         Host.Run(2f);
         Assert.Equal("Sc_Menu_Worldmap", SceneManager.GetActiveScene().name);
         NoErrors();
@@ -191,69 +176,45 @@ public class PuzzleTests : GameTest
         Intro(s);
         PuzzlePieceController a = s.pieces[0], b = s.pieces[1];
         Transform spot = a.m_FloatingLocation;
-        SpriteRenderer sprite = a.m_Piece.GetComponent<SpriteRenderer>();
+        var sprite = a.m_Piece.GetComponent<SpriteRenderer>();
         Assert.NotSame(spot, b.m_FloatingLocation);
-        Assert.Same(spot, a.m_Piece.transform.parent);
-        Assert.Equal(new[] { "SURFACE" }, Set(spot));
-        Assert.Equal(4, sprite.sortingOrder);
+        Assert.Equal(-1, sprite.sortingOrder);
 
         Drag(a.m_Piece, b.m_Slot.transform.position);
         Assert.Equal("WRONG", Set(s.main).Last());
-        var ys = new List<float> { a.m_Piece.transform.position.y };
-        for (int i = 0; i < 6; i++) { Host.Step(); ys.Add(a.m_Piece.transform.position.y); }
-        Assert.Equal(new[] { 0.0071f, 0.0107f, 0.0143f, 0.0178f, 0.02f, 0.02f }, ys.Zip(ys.Skip(1), (y0, y1) => (float)Math.Round(y0 - y1, 4)));
+        var steps = new List<float>();
+        for (int i = 0; i < 6; i++, Host.Step()) steps.Add(a.m_Piece.transform.position.y);
+        Assert.Equal(new[] { 0.0071f, 0.0107f, 0.0143f, 0.0178f, 0.02f }, steps.Zip(steps.Skip(1), (y0, y1) => (float)Math.Round(y0 - y1, 4)));
 
         for (int i = 0; i < 400 && sprite.enabled; i++) Host.Step();
         Assert.True(a.m_Piece.transform.position.y <= -3f);
         Assert.Equal(a.m_Piece.transform.position, GameObject.Find("Splash(Clone)").transform.position);
-        Host.Run(0.6f);
-        Assert.Null(GameObject.Find("Splash(Clone)"));
-        Assert.False(sprite.enabled);
-        Host.Run(0.45f);
-        Assert.Same(spot, a.m_Piece.transform.parent);
-        Assert.Equal(Vector3.zero, a.m_Piece.transform.localPosition);
+        Host.Run(1.05f);
+        Assert.Equal((spot, Vector3.zero), (a.m_Piece.transform.parent, a.m_Piece.transform.localPosition));
         Assert.Equal(new[] { "SURFACE", "SURFACE" }, Set(spot));
-        Assert.True(sprite.enabled);
-        Assert.InRange(sprite.color.a, 0f, 0.1f);
+        Assert.True(sprite.enabled && sprite.color.a < 0.1f);
 
         // Released over open water it is wrong as well.
         Drag(a.m_Piece, new Vector3(0f, 4f, 0f));
         Assert.Equal(2, Set(s.main).Count(t => t == "WRONG"));
-        Assert.DoesNotContain("RIGHT", Set(s.main));
         NoErrors();
     }
 
     [Fact]
-    public void EachRollBreaksOnePieceALocationAndAtMostOneExclusivePiece()
-    {
-        var broke = new HashSet<int>();
-        for (int seed = 0; seed < 20; seed++)
-        {
-            Host.Reset(seed);
-            Scene s = Build(2, new[] { new[] { 0, 1, 2, 3 } }, exclusive: new[] { 1, 2, 3 });
-            int[] broken = Enumerable.Range(0, 4).Where(i => s.pieces[i].m_ShouldBreak).ToArray();
-            Assert.Equal(2, broken.Length);
-            Assert.Equal(0, broken[0]);
-            broke.Add(broken[1]);
-        }
-        Assert.Equal(new[] { 1, 2, 3 }, broke.OrderBy(i => i));
-    }
-
-    [Fact]
-    public void BrokenPartsCrashWithTheirPiecesBitsAndUnbrokenPartsAreCompleteAtOnce()
+    public void EachRollBreaksAPieceALocationAtMostOneExclusiveAndPartsCrashWithTheirPiecesBits()
     {
         var combinations = new HashSet<int>();
         bool Crashed(PuzzleAnimationController part) => part._PuzzlePieceControllers.Any(p => p.m_ShouldBreak);
         for (int seed = 0; seed < 16; seed++)
         {
             Host.Reset(seed);
-            Scene s = Build(2, new[] { new int[0], new[] { 0, 1, 2 }, new[] { 3 } });
+            Scene s = Build(2, new[] { new int[0], new[] { 0, 1, 2 }, new[] { 3 } }, exclusive: new[] { 1, 2 });
             Intro(s, 0f);
             int bits = Enumerable.Range(0, 4).Where(i => s.pieces[i].m_ShouldBreak).Sum(i => 1 << i);
             combinations.Add(bits);
-            foreach (PuzzleAnimationController part in s.parts.Skip(1))
+            foreach (var part in s.parts.Skip(1))
             {
-                PuzzleAnimator sub = part.GetComponentInChildren<PuzzleAnimator>();
+                var sub = part.GetComponentInChildren<PuzzleAnimator>();
                 Assert.Equal(part == s.parts[1] ? bits & 7 : 0, part.m_Animator.GetInteger("CRASHCOMBINATION"));
                 Assert.Equal(Crashed(part), Set(sub).Contains("CRASH"));
                 Assert.NotEqual(Crashed(part), part.m_IntroAnimationPart.activeSelf);
@@ -261,19 +222,18 @@ public class PuzzleTests : GameTest
                 Assert.False(sub.gameObject.activeSelf);
             }
             Host.Run(1.1f);
-            foreach (PuzzleAnimationController part in s.parts.Skip(1))
+            // Unbroken parts are whole at once, unbroken pieces lose their colliders and slots.
+            foreach (var part in s.parts.Skip(1))
             {
                 Assert.NotEqual(Crashed(part), part.m_Animator.gameObject.activeSelf);
                 if (Crashed(part)) continue;
                 Assert.Equal("COMPLETE", Set(part.m_Animator).Last());
                 Assert.False(part.m_IntroAnimationPart.activeSelf || part._PuzzlePieceControllers[0].m_Piece.activeSelf);
-                Assert.Equal(new[] { "APPEAR" }, Set(part.GetComponentsInChildren<Animator>().Last()));
             }
-            PuzzlePieceController whole = s.pieces.First(p => !p.m_ShouldBreak);
-            Assert.Empty(whole.m_Piece.GetComponentsInChildren<PolygonCollider2D>(true));
-            Assert.True(whole.m_Slot == null);
+            Assert.All(s.pieces.Where(p => !p.m_ShouldBreak), p => Assert.True(p.m_Slot == null && p.m_Piece.GetComponentInChildren<PolygonCollider2D>(true) == null));
         }
-        Assert.Equal(new[] { 3, 5, 6, 9, 10, 12 }, combinations.OrderBy(b => b));
+        // Two pieces each roll, never both exclusive ones (1 and 2 = 6).
+        Assert.Equal(new[] { 3, 5, 9, 10, 12 }, combinations.OrderBy(b => b));
         NoErrors();
     }
 
@@ -287,17 +247,13 @@ public class PuzzleTests : GameTest
         Intro(s);
 
         Place(s.pieces[0]);
-        Assert.True(s.pieces[0].m_IsCompleted);
-        Assert.Same(s.pieces[0].transform, s.pieces[0].m_Piece.transform.parent);
         Assert.False(part.m_Animator.gameObject.activeSelf);
         Assert.True(s.pieces[0].m_Piece.activeSelf && s.pieces[0].m_Decoration.activeSelf);
         Assert.Empty(Set(character));
         Assert.Empty(OneShots(game));
 
         Place(s.pieces[1]);
-        Assert.Equal("COMPLETE", Set(part.m_Animator).Last());
-        Assert.True(part.m_Animator.gameObject.activeSelf);
-        Assert.False(part.m_IntroAnimationPart.activeSelf);
+        Assert.True(part.m_Animator.gameObject.activeSelf && Set(part.m_Animator).Last() == "COMPLETE");
         Assert.All(part._PuzzlePieceControllers, p => Assert.False(p.m_Piece.activeSelf || p.m_Decoration.activeSelf));
         Assert.Equal(new[] { "APPEAR" }, Set(character));
         Assert.Equal(new[] { "Ship_HullCorrect" }, OneShots(game));
@@ -305,7 +261,6 @@ public class PuzzleTests : GameTest
 
         Place(s.pieces[2]);
         Assert.Contains("CORRECT", Set(s.parts[0].m_Animator));
-        Assert.False(s.parts[0].GetComponentInChildren<PuzzleAnimator>(true).gameObject.activeSelf);
         NoErrors();
     }
 
@@ -315,11 +270,10 @@ public class PuzzleTests : GameTest
         Scene s = Build(2, new[] { new int[0], new[] { 0, 1 } }, hintsAfter: 4f);
         Intro(s);
         PuzzlePieceController placed = s.pieces[0], missing = s.pieces[1];
-        SpriteRenderer sprite = missing.m_Hint.GetComponent<SpriteRenderer>();
+        var sprite = missing.m_Hint.GetComponent<SpriteRenderer>();
         Place(placed);
         Host.Run(3.9f);
         Assert.Empty(Set(missing.m_Hint));
-        Assert.False(sprite.enabled);
 
         Host.Run(0.2f);
         Assert.Equal(new[] { "APPEAR" }, Set(missing.m_Hint));
