@@ -8,7 +8,6 @@ namespace Lean.Touch
 {
     public class LeanFinger
     {
-        public int Index;
         public Vector2 StartScreenPosition;
         public Vector2 LastScreenPosition;
         public Vector2 ScreenPosition;
@@ -29,7 +28,6 @@ namespace Lean.Touch
 
         public static event Action<LeanFinger> OnFingerDown, OnFingerDrag, OnFingerUp, OnFingerTap, OnFingerSwipe;
 
-        static int s_NextIndex;
         LeanFinger m_Finger;
 
         static LeanTouch() { Host.s_ResetHooks.Add(() => { OnFingerDown = OnFingerDrag = OnFingerUp = OnFingerTap = OnFingerSwipe = null; }); }
@@ -40,7 +38,7 @@ namespace Lean.Touch
             bool pressed = Input.GetMouseButton(0);
             if (pressed && m_Finger == null)
             {
-                m_Finger = new LeanFinger { Index = s_NextIndex++, StartScreenPosition = position, LastScreenPosition = position, ScreenPosition = position, Set = true };
+                m_Finger = new LeanFinger { StartScreenPosition = position, LastScreenPosition = position, ScreenPosition = position, Set = true };
                 OnFingerDown?.Invoke(m_Finger);
                 return;
             }

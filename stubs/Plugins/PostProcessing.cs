@@ -32,7 +32,6 @@ namespace UnityEngine.Rendering.PostProcessing
     public abstract class ParameterOverride<T>
     {
         public T value;
-        public bool overrideState;
         public static implicit operator T(ParameterOverride<T> prop) { return prop.value; }
     }
 

@@ -26,14 +26,6 @@ namespace Pixelplacement.TweenSystem
 
         public void Stop() { Status = Tween.TweenStatus.Stopped; }
 
-        public void Finish()
-        {
-            if (Status == Tween.TweenStatus.Stopped) return;
-            Apply(1f);
-            Status = Tween.TweenStatus.Stopped;
-            m_Complete?.Invoke();
-        }
-
         /// <summary>Advances the tween by one frame; false once it has ended.</summary>
         internal bool Tick()
         {
@@ -98,8 +90,6 @@ namespace Pixelplacement
             });
             Host.s_ResetHooks.Add(s_Tweens.Clear);
         }
-
-        public static List<TweenBase> activeTweens { get { return s_Tweens.Where(t => t.Status != TweenStatus.Stopped).ToList(); } }
 
         /// <summary>Stops the running tweens of the given kind on the target with that instance id.</summary>
         public static void Stop(int targetInstanceID, TweenType tweenType)

@@ -29,13 +29,11 @@ namespace UnityEngine
         public float normalizedTime { get; internal set; }
         public float speed { get; internal set; }
         public bool IsName(string name) { return m_Name == name; }
-        public int shortNameHash { get { return Animator.StringToHash(m_Name ?? ""); } }
     }
 
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; internal set; }
-        public float weight { get; internal set; }
     }
 
     public class Animator : Behaviour, ITicked
@@ -51,8 +49,6 @@ namespace UnityEngine
         public float speed = 1f;
 
         public bool isInitialized { get { return runtimeAnimatorController != null && isActiveAndEnabled; } }
-
-        public static int StringToHash(string name) { return name.GetHashCode(); }
 
         public void SetTrigger(string name) { m_Bools[name] = true; m_TriggerHistory.Add(name); }
         public void ResetTrigger(string name) { m_Bools[name] = false; }
@@ -86,7 +82,7 @@ namespace UnityEngine
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex)
         {
             AnimationClip c = StateClip;
-            return c == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = c, weight = 1f } };
+            return c == null ? new AnimatorClipInfo[0] : new[] { new AnimatorClipInfo { clip = c } };
         }
 
         public bool IsInTransition(int layerIndex) { return false; }

@@ -40,7 +40,6 @@ namespace UnityEngine
 
         public void Play() { m_Playing = m_Clip != null; time = 0f; }
         public void Stop() { m_Playing = false; time = 0f; }
-        public void Pause() { m_Playing = false; }
         public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { oneShots.Add((clip, volumeScale)); }
 
         void OnEnable() { if (playOnAwake && m_Clip != null && !m_Playing) Play(); }

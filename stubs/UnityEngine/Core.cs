@@ -56,10 +56,7 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { s_Values[key] = value; }
         public static string GetString(string key, string defaultValue = "") { return s_Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
         public static void SetString(string key, string value) { s_Values[key] = value; }
-        public static bool HasKey(string key) { return s_Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { s_Values.Remove(key); }
         public static void DeleteAll() { s_Values.Clear(); }
-        public static void Save() { }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -76,7 +73,6 @@ namespace UnityEngine
         public static void LogWarning(object message) { Write(LogType.Warning, message?.ToString()); }
         public static void LogError(object message) { Write(LogType.Error, message?.ToString()); }
         public static void LogException(Exception exception) { Write(LogType.Exception, exception.ToString()); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
     }
 
     public static class Application
@@ -105,11 +101,6 @@ namespace UnityEngine
                     s_Layers[string.Join(" ", parts.Skip(1))] = int.Parse(parts[0]);
             }
             return s_Layers.TryGetValue(layerName, out int layer) ? layer : -1;
-        }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            return layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | 1 << l);
         }
     }
 

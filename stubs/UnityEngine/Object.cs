@@ -45,8 +45,6 @@ namespace UnityEngine
 
         public static void Destroy(Object obj, float t = 0f) { Host.ScheduleDestroy(obj, t); }
 
-        public static void DestroyImmediate(Object obj) { Host.DestroyNow(obj); }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -182,10 +180,6 @@ namespace UnityEngine
             return Host.LiveObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
 
-        public void SendMessage(string methodName)
-        {
-            foreach (Component c in m_Components.ToArray()) Host.CallMessage(c, methodName);
-        }
     }
 
     public class Component : Object
@@ -231,8 +225,6 @@ namespace UnityEngine
             }
             return default(T);
         }
-
-        public void SendMessage(string methodName) { gameObject.SendMessage(methodName); }
     }
 
     public class Behaviour : Component
@@ -258,21 +250,10 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
 
-        public Coroutine StartCoroutine(string methodName)
-        {
-            MethodInfo m = Host.FindMessage(GetType(), methodName);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-
         public void StopCoroutine(Coroutine routine) { Host.StopCoroutine(routine); }
         public void StopCoroutine(IEnumerator routine) { Host.StopCoroutine(this, routine); }
-        public void StopAllCoroutines() { Host.StopAllCoroutines(this); }
 
         public void Invoke(string methodName, float time) { Host.Invoke(this, methodName, time); }
-        public void CancelInvoke() { Host.CancelInvoke(this, null); }
-        public void CancelInvoke(string methodName) { Host.CancelInvoke(this, methodName); }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object

@@ -34,8 +34,6 @@ namespace UnityEngine
 
         public bool enabled = true;
         public int sortingOrder;
-        public int sortingLayerID;
-        public string sortingLayerName = "Default";
 
         public Material[] sharedMaterials
         {
@@ -59,7 +57,6 @@ namespace UnityEngine
             set { m_Shared = (Material[])value.Clone(); m_Instances = (Material[])value.Clone(); }
         }
 
-        public Material sharedMaterial { get { return m_Shared.Length > 0 ? m_Shared[0] : null; } set { sharedMaterials = new[] { value }; } }
         public Material material { get { Material[] m = materials; return m.Length > 0 ? m[0] : null; } set { materials = new[] { value }; } }
     }
 
@@ -69,7 +66,6 @@ namespace UnityEngine
     {
         public Sprite sprite;
         public Color color = Color.white;
-        public bool flipX;
     }
 
     public class Texture : Object
@@ -102,13 +98,12 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
         public Bounds bounds { get { return new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0f)); } }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f)
         {
-            return texture == null ? null : new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture.name };
+            return texture == null ? null : new Sprite { texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit, name = texture.name };
         }
     }
 
@@ -137,7 +132,6 @@ namespace UnityEngine
         public float fieldOfView = 60f;
         public bool orthographic;
         public float orthographicSize = 5f;
-        public float nearClipPlane = 0.3f;
         public RenderTexture targetTexture;
 
         public float aspect { get { return (float)Screen.width / Screen.height; } }
