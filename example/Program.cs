@@ -40,6 +40,7 @@ public static class Program
             AudioSource music = game.AudioManager.GetComponentsInChildren<AudioSource>().First(s => s.clip != null && s.clip.name == "WorldMapMusic");
             Console.WriteLine("World map music playing: " + music.isPlaying + ", volume " + music.volume);
             Console.WriteLine("Log: " + Host.Logs.Count + " messages, " + Host.Logs.Count(l => l.type != LogType.Log) + " warnings or errors");
+            foreach (var entry in Host.Logs) Console.WriteLine("  " + entry.type + ": " + entry.message);
             return 0;
         }
     }

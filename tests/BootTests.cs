@@ -77,7 +77,7 @@ public class BootTests : GameTest
     }
 
     [Fact]
-    public void ElementsOutsideTheBuildEmptySceneNamesAndTheReloadKey()
+    public void ElementsOutsideTheBuildEmptySceneNamesTheReloadKeyAndTheMenuButtons()
     {
         Boot();
         Object.FindObjectOfType<PlayButtonScript>().StartGame();
@@ -95,8 +95,7 @@ public class BootTests : GameTest
         button.AddComponent<SceneLoadingButtonController>();
         button.GetComponent<Button>().onClick.Invoke();
         Assert.True(Logged(LogType.Warning, "Scene name is empty in Back"));
-        button.GetComponent<SceneLoadingButtonController>().sceneToLoad = "Sc_Menu_Main";
-        button.GetComponent<Button>().onClick.Invoke();
+        Object.FindObjectOfType<WorldMapController>().BackToStartScreen();
         RunUntil("Sc_Menu_Main");
 
         // R reloads the active scene by its build index: the menu's objects are made anew.
@@ -109,6 +108,13 @@ public class BootTests : GameTest
         Assert.True(play == null);
         Assert.NotNull(Object.FindObjectOfType<PlayButtonScript>());
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+
+        Obj("Map").AddComponent<GoToMainMenu>().GoToWorldmap();
+        RunUntil("Sc_Menu_Worldmap");
+        button = Obj("ToCannon", null, typeof(Button));
+        button.AddComponent<SceneLoadingButtonController>().sceneToLoad = "Sc_Game_Cannon";
+        button.GetComponent<Button>().onClick.Invoke();
+        RunUntil("Sc_Game_Cannon");
     }
 
     [Fact]
