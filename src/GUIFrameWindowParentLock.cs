@@ -72,7 +72,7 @@ public class GUIFrameWindowParentLock : GUIFrameWindow
 
     /// <summary>
     /// Only two-digit input is compared with the sum. Example: 23 + 4 = 27, typing 2 then 7 opens
-    /// the target. Any other input, wrong or longer, triggers WRONG.
+    /// the target. Longer input triggers WRONG.
     /// </summary>
     void EvaluateEquation(int textLength)
     {
@@ -95,8 +95,10 @@ public class GUIFrameWindowParentLock : GUIFrameWindow
                     {
                         parentWindow.Show();
                     }
-                    return;
+                    
                 }
+
+                return;
             }
 
             inputTextAnimator.SetTrigger("WRONG");

@@ -93,7 +93,7 @@ public class GuiTests : GameTest
     {
         AudioManager audio = Boot();
         audio.m_ButtonClick.Add(BootScene.Clip("Click"));
-        Assert.False(Content(settings).activeSelf || Content(gui.frames.dimFrame).activeSelf || gui.backgroundCloseButton.gameObject.activeSelf);
+        Assert.False(settings.IsShown || settings.animators[0].GetBool("SHOW") || gui.frames.dimFrame.IsShown || gui.backgroundCloseButton.gameObject.activeSelf);
 
         settingsButton.onClick.Invoke();
         Assert.True(Content(settings).activeSelf && Content(gui.frames.dimFrame).activeSelf && gui.backgroundCloseButton.gameObject.activeSelf);
@@ -170,7 +170,7 @@ public class GuiTests : GameTest
         root.SetActive(true);
         Host.Step();
         Assert.True(raised && Content(banner).activeSelf && banner.animators[0].GetBool("SHOW"));
-        Assert.False(Content(window).activeSelf);
+        Assert.False(window.IsShown);
 
         window.Show();
         Assert.True(Content(window).activeSelf && Logged(LogType.Warning, "An instance of GUIController"));
