@@ -18,9 +18,9 @@ public class AudioController : MonoBehaviour
     {
         if (amazement != null)
         {
-            // The amazement clip is only set when the source has no clip, so a victory clip left
-            // in place plays instead.
-            if (source.clip == null)
+            // The amazement clip is only set when nothing is playing, so a playing victory is not
+            // cut off.
+            if (!source.isPlaying)
             {
                 source.clip = amazement;
             }

@@ -128,7 +128,7 @@ public class BaseController : MonoBehaviour
         var ray = Camera.main.ScreenPointToRay(screenPos);
         var hit2d = Physics2D.GetRayIntersection(ray, Mathf.Infinity, layerMask);
         // On a miss or when over UI, hit is a default value with a null collider.
-        hit = hit2d.collider != null && (EventSystem.current == null || !EventSystem.current.IsPointerOverGameObject())
+        hit = hit2d.collider != null && !LeanTouch.PointOverGui(screenPos)
             ? hit2d
             : new RaycastHit2D();
         return hit.collider != null;

@@ -89,9 +89,8 @@ public class CannonController : BaseController, ITimingEventListener<CannonTimin
 
     protected override void OnFingerTap(LeanFinger finger)
     {
-        // Only a shot checks for UI under the pointer; this dereferences EventSystem.current,
-        // which must exist in the scene.
-        if (ReadyToShoot && !EventSystem.current.IsPointerOverGameObject())
+        // Only a shot checks for UI under the finger.
+        if (ReadyToShoot && !LeanTouch.PointOverGui(finger.ScreenPosition))
             Shoot();
         else if (ReadyToReload)
         {

@@ -300,8 +300,8 @@ public class DressUpController : BaseController {
         Color _Color = Color.white;
 
 
-        // Fades the overlay image out in half the zoom time, then disables every character
-        // collider so no other character can be picked while zoomed.
+        // Fades the overlay image out in half the zoom time; its start callback disables every
+        // character collider at once, so no other character can be picked while zooming.
         Pixelplacement.Tween.Value(1, 0, (float value) =>
         {
             _Color.a = value;

@@ -28,7 +28,7 @@ public class DummySpotsController : MonoBehaviour
             if (_Hit.collider.gameObject.layer == LayerMask.NameToLayer("HidingSpot"))
             {
                 // Taps over UI are ignored so buttons above the scene do not also animate it.
-                if (!EventSystem.current.IsPointerOverGameObject())
+                if (!LeanTouch.PointOverGui(finger.ScreenPosition))
                 {
                     // The hit object must carry an Animator, otherwise this throws.
                     _Hit.collider.GetComponent<Animator>().SetTrigger(TriggerName);

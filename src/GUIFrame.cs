@@ -96,7 +96,7 @@ public class GUIFrame : MonoBehaviour{
 
 	/// <summary>
 	/// Deactivates right away without waiting for a closing animation, which is what Start uses for
-	/// frames hidden at start.
+	/// frames hidden at start; the content is deactivated even when the frame was never shown.
 	/// </summary>
 	public virtual void HideInstant(){
 		if(IsShown){
@@ -115,10 +115,10 @@ public class GUIFrame : MonoBehaviour{
                     }
                 }
             }
-
-            if (CanvasGroup != null)
-                CanvasGroup.gameObject.SetActive(false);            
         }
+
+        if (CanvasGroup != null)
+            CanvasGroup.gameObject.SetActive(false);            
     }
 
     public virtual void Hide(){

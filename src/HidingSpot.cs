@@ -141,9 +141,8 @@ public class HidingSpot : MonoBehaviour
                 _Init = false;
             }
 
-            // Assumes a side animal here; the pig path has no side character once SetMainCharacter
-            // destroyed it.
-            if (gameWon)
+            // The pig's spot has no side character once SetMainCharacter destroyed it.
+            if (gameWon && _hidingSideCharacter != null)
                 _hidingSideCharacter.Victory();
 
             m_HidingCharacter.Appear();

@@ -93,7 +93,8 @@ public class PuzzleAnimationController : MonoBehaviour
 				else
 				{
 					m_Animator.gameObject.SetActive(true);
-					m_IntroAnimationPart.SetActive(false);
+					if (m_IntroAnimationPart != null)
+						m_IntroAnimationPart.SetActive(false);
 					if (_SkipCompleteAnimation)
 					{
 						m_Animator.SetTrigger("FINISHED");

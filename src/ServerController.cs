@@ -218,10 +218,10 @@ public class ServerController : MonoBehaviour
     //utility methods
 	public static void HandleCustomServerErrors(string data)
     {
-        // If the "errors" key is missing, the result is null and the loop throws.
+        // If the "errors" key is missing, the result is null and nothing is printed.
         List<ServerResponseError> errors = DeserializeData<List<ServerResponseError>>(data, "errors");
 
-        foreach (ServerResponseError error in errors)
+        foreach (ServerResponseError error in errors ?? new List<ServerResponseError>())
         {
             error.Print();
         }
@@ -234,8 +234,8 @@ public class ServerController : MonoBehaviour
         if (response != null && response.rawData != null && !string.IsNullOrEmpty(response.rawData.ToString()))
         {
             List<ServerResponseError> errors = DeserializeData<List<ServerResponseError>>(response.rawData.ToString(), "errors");
-            // A missing "errors" key gives null here, and Count then throws.
-            if (errors.Count > 0)
+            // A missing "errors" key gives null here, which keeps the default message.
+            if (errors != null && errors.Count > 0)
             {
                 result = string.Empty;
                 foreach (ServerResponseError error in errors)
@@ -267,12 +267,11 @@ public class ServerController : MonoBehaviour
         {
             try
             {
-                // Uses Newtonsoft to locate the child but JsonUtility to parse it, so T must fit
-                // JsonUtility's field rules.
+                // Newtonsoft locates and parses the child, which may be an array such as "errors".
                 var child = GetJSONChild(data, subKey);
                 if(!string.IsNullOrEmpty(child))
                 {
-                    return child != null ? JsonUtility.FromJson<T>(child) : default(T);
+                    return child != null ? JsonConvert.DeserializeObject<T>(child) : default(T);
                 }
                 else
                 {

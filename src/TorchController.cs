@@ -25,7 +25,7 @@ public class TorchController : MonoBehaviour
         {
             if (_Hit.collider.gameObject.layer == LayerMask.NameToLayer("Lights"))
             {
-                if (!EventSystem.current.IsPointerOverGameObject())
+                if (!LeanTouch.PointOverGui(finger.ScreenPosition))
                 {
                     _Hit.collider.GetComponent<Animator>().SetTrigger("TAP");
                     // Needs both an Animator and a child ParticleSystem on the hit object.

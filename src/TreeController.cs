@@ -27,9 +27,9 @@ public class TreeController : MonoBehaviour
     private void OnFingerTap(LeanFinger finger)
     {
         RaycastHit2D rayHit = Physics2D.GetRayIntersection(Camera.main.ScreenPointToRay(finger.ScreenPosition), Mathf.Infinity);
-        // The handler acts on whichever tree the ray hits, which needs an Animator. Taps on other
-        // layers are ignored.
-        if (rayHit.collider != null && rayHit.collider.gameObject.layer == LayerMask.NameToLayer("Trees"))
+        // Every tree receives every tap, so each acts only when the ray hits its own collider. Taps
+        // on other layers are ignored.
+        if (rayHit.collider != null && rayHit.collider.gameObject == gameObject && rayHit.collider.gameObject.layer == LayerMask.NameToLayer("Trees"))
         {
             rayHit.collider.GetComponent<Animator>().SetTrigger("tree_tap");
             if (GameManager.Instance != null)

@@ -223,5 +223,10 @@ public class AudioTests : GameTest
         Assert.Equal(0f, source.time);
         controller.PlayAmazement();
         Assert.Same(victory, source.clip);
+        // Once the victory has ended, amazement plays its own clip.
+        Host.Run(2.5f, 0.05f);
+        controller.PlayAmazement();
+        Assert.Same(amazement, source.clip);
+        Assert.True(source.isPlaying);
     }
 }

@@ -46,6 +46,9 @@ public class BootTests : GameTest
         Assert.Null(GameObject.Find("_4_3_Camera"));
 
         GameObject element = GameObject.Find("Element_Puzzle");
+        // A finger on a button over the element does not load it.
+        Tap(ScreenOf(element.transform.position), overUI: true, touch: true);
+        Assert.DoesNotContain("LOAD", Host.TriggersSet(element.GetComponent<Animator>()));
         Tap(ScreenOf(element.transform.position));
         Assert.Contains("LOAD", Host.TriggersSet(element.GetComponent<Animator>()));
         RunUntil("Sc_Game_Puzzle");

@@ -43,12 +43,12 @@ public abstract class GameTest : IDisposable
         return go;
     }
 
-    /// <summary>A tap at a screen point: pointer down for one frame, then up, as a finger would.</summary>
-    protected static void Tap(Vector2 screen, bool overUI = false)
+    /// <summary>A tap at a screen point: pointer down for one frame, then up, as a finger (or the mouse) would.</summary>
+    protected static void Tap(Vector2 screen, bool overUI = false, bool touch = false)
     {
-        Host.SetPointer(screen, true, overUI);
+        Host.SetPointer(screen, true, overUI, touch);
         Host.Step();
-        Host.SetPointer(screen, false, overUI);
+        Host.SetPointer(screen, false, overUI, touch);
         Host.Step();
     }
 

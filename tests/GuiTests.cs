@@ -170,7 +170,8 @@ public class GuiTests : GameTest
         root.SetActive(true);
         Host.Step();
         Assert.True(raised && Content(banner).activeSelf && banner.animators[0].GetBool("SHOW"));
-        Assert.False(window.IsShown);
+        // A frame hidden at start has its content off until shown.
+        Assert.False(window.IsShown || Content(window).activeSelf);
 
         window.Show();
         Assert.True(Content(window).activeSelf && Logged(LogType.Warning, "An instance of GUIController"));

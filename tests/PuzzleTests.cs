@@ -244,6 +244,8 @@ public class PuzzleTests : GameTest
         Scene s = Build(3, new[] { new[] { 2 }, new[] { 0, 1 } });
         PuzzleAnimationController part = s.parts[1];
         Animator character = part.GetComponentsInChildren<Animator>().Last();
+        // A part may have no intro animation object.
+        part.m_IntroAnimationPart = null;
         Intro(s);
 
         Place(s.pieces[0]);

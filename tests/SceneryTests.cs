@@ -40,7 +40,7 @@ public class SceneryTests : GameTest
 
     static IEnumerable<string> Triggers(params Animator[] animators) { return animators.Select(a => string.Join(",", Host.TriggersSet(a))); }
 
-    static void TapAt(Animator scenery, bool overUI = false) { Tap(ScreenOf(scenery.transform.position), overUI); }
+    static void TapAt(Animator scenery, bool overUI = false, bool touch = false) { Tap(ScreenOf(scenery.transform.position), overUI, touch); }
 
     [Fact]
     public void TappedSceneryAnimatesAndPlaysItsSound()
@@ -48,6 +48,8 @@ public class SceneryTests : GameTest
         AudioSource oneShots = Booted();
         Animator tree = Tappable("Trees", -3f, typeof(TreeController)), torch = Tappable("Lights", 0f, typeof(TorchController));
         Animator spot = Tappable("HidingSpot", 3f, typeof(DummySpotsController));
+        // Another tree, whose controller also hears the tap: the tree tapped plays its sound once.
+        Tappable("Trees", -6f, typeof(TreeController));
         AnimatorStateInfo idle = tree.GetCurrentAnimatorStateInfo(0);
         Assert.True(idle.IsName("tree_idle"));
         Assert.InRange(idle.normalizedTime, 0.01f, 1f);
@@ -74,6 +76,8 @@ public class SceneryTests : GameTest
 
         TapAt(torch, true);
         TapAt(spot, true);
+        TapAt(torch, true, touch: true);
+        TapAt(spot, true, touch: true);
         TapAt(tree);
 
         Assert.Equal(new[] { "", "", "", "" }, Triggers(tree, torch, spot, rock));

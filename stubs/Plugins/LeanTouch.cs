@@ -32,6 +32,12 @@ namespace Lean.Touch
 
         static LeanTouch() { Host.s_ResetHooks.Add(() => { OnFingerDown = OnFingerDrag = OnFingerUp = OnFingerTap = OnFingerSwipe = null; }); }
 
+        /// <summary>True when the scene's event system has a UI element at the screen point, for a touch or the mouse alike.</summary>
+        public static bool PointOverGui(Vector2 screenPosition)
+        {
+            return UnityEngine.EventSystems.EventSystem.current != null && Host.s_PointerOverUI && screenPosition == Host.s_PointerPosition;
+        }
+
         void Update()
         {
             Vector2 position = Input.mousePosition;

@@ -1,7 +1,8 @@
 // Stand-in for Unity's static services and inspector attributes: Time, Screen, Input, PlayerPrefs
 // (kept in memory for the process), Debug (to the console and Host.Logs), Application.OpenURL
 // (recorded in Host.OpenedURLs), LayerMask (built-in layers plus the project's own, read from the
-// game's ProjectSettings/TagManager.txt), JsonUtility (handed on to Newtonsoft.Json).
+// game's ProjectSettings/TagManager.txt), JsonUtility (handed on to Newtonsoft.Json; like Unity's, it
+// takes only a JSON object, never an array).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -108,6 +109,7 @@ namespace UnityEngine
     {
         public static T FromJson<T>(string json)
         {
+            if (!json.TrimStart().StartsWith("{")) throw new ArgumentException("JSON must represent an object type.");
             return Newtonsoft.Json.JsonConvert.DeserializeObject<T>(json);
         }
     }

@@ -252,6 +252,7 @@ namespace UnityEngine
 
         public void StopCoroutine(Coroutine routine) { Host.StopCoroutine(routine); }
         public void StopCoroutine(IEnumerator routine) { Host.StopCoroutine(this, routine); }
+        public void StopAllCoroutines() { Host.StopCoroutine(this, null); }
 
         public void Invoke(string methodName, float time) { Host.Invoke(this, methodName, time); }
     }

@@ -91,7 +91,7 @@ namespace UnityEngine.EventSystems
             get { return s_Current != null && s_Current.isActiveAndEnabled ? s_Current : (s_Current = Object.FindObjectOfType<EventSystem>()); }
         }
 
-        /// <summary>True while the host's pointer is over a UI element.</summary>
-        public bool IsPointerOverGameObject() { return Host.s_PointerOverUI; }
+        /// <summary>True while the host's mouse pointer is over a UI element; a touch is a pointer of its own.</summary>
+        public bool IsPointerOverGameObject() { return Host.s_PointerOverUI && !Host.s_PointerIsTouch; }
     }
 }
