@@ -195,7 +195,7 @@ public partial class CannonBallManager : BaseController, ITimingEventListener<Ca
 
     protected override void OnFingerUp(LeanFinger finger)
     {
-        if (pickedBall != null)
+        if (pickedBall != null && finger == pickFinger)
         {
             RaycastHit2D hit;
             // A drop counts as a reload only when it lands on the Character layer while the cannon

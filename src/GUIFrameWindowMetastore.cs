@@ -163,7 +163,9 @@ public class GUIFrameWindowMetastore : GUIFrameWindow
         {
             // The sprite covers the whole texture with its pivot at the bottom-left corner, (0,
             // 0).
-            var sprite = Sprite.Create(www.texture, new Rect(0.0f, 0.0f, www.texture.width, www.texture.height), new Vector2(0, 0));
+            // Each read of www.texture makes a new texture, so it is read once.
+            var texture = www.texture;
+            var sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0, 0));
 
             if (sprite != null)
             {
@@ -186,12 +188,14 @@ public class GUIFrameWindowMetastore : GUIFrameWindow
         {
             Debug.LogError(www.error);
         }
+        www.Dispose();
 
         WWW www2 = new WWW(m.icon);
         yield return www2;
         if (string.IsNullOrEmpty(www2.error))
         {
-            var sprite = Sprite.Create(www2.texture, new Rect(0.0f, 0.0f, www2.texture.width, www2.texture.height), new Vector2(0, 0));
+            var texture = www2.texture;
+            var sprite = Sprite.Create(texture, new Rect(0.0f, 0.0f, texture.width, texture.height), new Vector2(0, 0));
 
             if (sprite != null)
             {
@@ -215,6 +219,7 @@ public class GUIFrameWindowMetastore : GUIFrameWindow
         {
             Debug.LogError(www2.error);
         }
+        www2.Dispose();
 
         // Only the icon is given to the preview; background sprites are cached but not used in
         // this method.

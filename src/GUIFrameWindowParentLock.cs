@@ -72,7 +72,7 @@ public class GUIFrameWindowParentLock : GUIFrameWindow
 
     /// <summary>
     /// Only two-digit input is compared with the sum. Example: 23 + 4 = 27, typing 2 then 7 opens
-    /// the target. Longer input triggers WRONG.
+    /// the target. Any other input, wrong or longer, triggers WRONG.
     /// </summary>
     void EvaluateEquation(int textLength)
     {
@@ -95,10 +95,8 @@ public class GUIFrameWindowParentLock : GUIFrameWindow
                     {
                         parentWindow.Show();
                     }
-                    
+                    return;
                 }
-
-                return;
             }
 
             inputTextAnimator.SetTrigger("WRONG");

@@ -135,6 +135,8 @@ public class HideAndSeekController : BaseController, ITimingEventListener<GameTi
     protected override void OnFingerTap(LeanFinger finger)
     {
         RaycastHit2D hitResults;
+        // A tap ends the idle time that hints wait for.
+        _HintDelta = 0;
 
         // Only colliders on the HidingSpot layer are hit; dummy spots must sit on that layer too
         // to react.
@@ -398,7 +400,7 @@ public class HideAndSeekController : BaseController, ITimingEventListener<GameTi
             if(_HintDelta > _TimeUntilHints) {
                 // Subtracting _TimeBetweenHints keeps the timer above the threshold minus that
                 // amount: with 10 and 5 the first hint comes at 10 s idle, then every 5 s. Idle
-                // time counts from the first tap, which hides the pig, and is never reset by taps.
+                // time counts from the last tap.
                 _HintDelta -= _TimeBetweenHints;
                 m_PigController.ShowHint();
             }

@@ -58,7 +58,9 @@ public class MetaStoreDetailView : MonoBehaviour {
         if (string.IsNullOrEmpty(www.error))
         {
             // Pivot (0,0) is the bottom-left corner.
-            Sprite sprite = Sprite.Create(www.texture, new Rect(0, 0, www.texture.width, www.texture.height), new Vector2(0, 0));
+            // Each read of www.texture makes a new texture, so it is read once.
+            Texture2D texture = www.texture;
+            Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0, 0));
             if (sprite != null)
             {
                 _BackgroundImage.sprite = sprite;
@@ -68,13 +70,15 @@ public class MetaStoreDetailView : MonoBehaviour {
         }
         else
             Debug.LogError(www.error);
+        www.Dispose();
 
         // The two downloads run one after the other, not in parallel.
         WWW www2 = new WWW(m.icon);
         yield return www2;
         if (string.IsNullOrEmpty(www2.error))
         {
-            Sprite sprite2 = Sprite.Create(www2.texture, new Rect(0, 0, www2.texture.width, www2.texture.height), new Vector2(0, 0));
+            Texture2D texture2 = www2.texture;
+            Sprite sprite2 = Sprite.Create(texture2, new Rect(0, 0, texture2.width, texture2.height), new Vector2(0, 0));
             if (sprite2 != null)
             {
                 _IconImage.sprite = sprite2;
@@ -84,6 +88,7 @@ public class MetaStoreDetailView : MonoBehaviour {
         }
         else
             Debug.LogError(www2.error);
+        www2.Dispose();
 
         // Shown again even if a download failed.
         _Container.SetActive(true);

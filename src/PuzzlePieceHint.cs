@@ -24,6 +24,8 @@ public class PuzzlePieceHint : MonoBehaviour
 
     public void Appear()
     {
+        // A pending hide from Disappear would hide the sprite shown again here.
+        StopAllCoroutines();
         sprite.enabled = true;
 
         animator.SetTrigger("APPEAR");

@@ -29,6 +29,7 @@ public class StaggerAnimationBehaviour : StateMachineBehaviour
             float speedMultiplier = (Random.Range(0f, 1f) + 0.5f);
             previousSpeed = animator.speed;
             animator.speed = speedMultiplier;
+            time = 0f;
 
             initComplete = true;
         }
@@ -36,8 +37,7 @@ public class StaggerAnimationBehaviour : StateMachineBehaviour
 
     override public void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
-        // The timer is never reset, so speed returns to normal only once per behaviour, not per
-        // entry.
+        // The timer restarts with every stagger, so speed returns to normal after each one.
         if (time <= staggerDuration)
         {
             time += Time.deltaTime;

@@ -91,8 +91,7 @@ public class WardrobeSelector : MonoBehaviour
 
     public void Init()
     {
-        // With only standard available the buttons are hidden for good on this object, even if a
-        // later character has more sets.
+        // With only standard available the buttons are hidden; with more they are shown again.
         if (m_Selection.Count <= 1)
         {
             var buttons = GetComponentsInChildren<Button>();
@@ -104,6 +103,10 @@ public class WardrobeSelector : MonoBehaviour
         }
         else
         {
+            foreach (var button in GetComponentsInChildren<Button>(true))
+            {
+                button.gameObject.SetActive(true);
+            }
             SetSelection(true);
         }
     }

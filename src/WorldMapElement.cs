@@ -15,6 +15,7 @@ public class WorldMapElement : MonoBehaviour
     List<Animator> _Animators = new List<Animator>();
     [SerializeField]
     private bool _AllowInBuild = true;
+    private bool _Loading;
 
     private void Awake()
     {
@@ -28,11 +29,12 @@ public class WorldMapElement : MonoBehaviour
     /// </summary>
     public void LoadScene()
     {
-        // Ignore the tap if this element is not allowed in the build
-        if (!_AllowInBuild)
+        // Ignore the tap if this element is not allowed in the build, or is already loading
+        if (!_AllowInBuild || _Loading)
         {
             return;
         }
+        _Loading = true;
 
         // Starts the actual loading process
         StartCoroutine(CoLoadScene());

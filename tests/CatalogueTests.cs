@@ -161,16 +161,16 @@ public class CatalogueTests : GameTest
         Assert.InRange(sum, 11, 99);
         string wrong = (sum % 89 + 11).ToString();
 
-        // A wrong two-digit answer sets no WRONG; a third digit, or a delete down to one, does.
+        // A wrong two-digit answer sets WRONG, and so do a third digit and a delete down to one.
         Type(gate, wrong);
-        Assert.Equal(0, count("WRONG"));
+        Assert.Equal(1, count("WRONG"));
         Type(gate, "1234");
         Assert.Equal(wrong + "123", gate.input.text);
-        Assert.Equal((5, 3), (count("CHANGED"), count("WRONG")));
+        Assert.Equal((5, 4), (count("CHANGED"), count("WRONG")));
         Type(gate, "<<<");
-        Assert.Equal(5, count("WRONG"));
+        Assert.Equal(7, count("WRONG"));
         Type(gate, "<<<");
-        Assert.Equal(6, count("WRONG"));
+        Assert.Equal(8, count("WRONG"));
         Assert.False(parent.IsShown || gate.metaStoreWindow.IsShown);
         Type(gate, sum.ToString());
         Assert.True(parent.IsShown && !gate.metaStoreWindow.IsShown);
