@@ -228,7 +228,7 @@ public partial class CannonBallManager : BaseController, ITimingEventListener<Ca
 
     public void Splash(Vector3 position)
     {
-        GameObject splashObject = (GameObject)Instantiate(waterSplashPrefab,
+        GameObject splashObject = Instantiate(waterSplashPrefab,
             position, Quaternion.identity);
         if (GameManager.Instance != null)
             GameManager.Instance.AudioManager.PlayOneShot(_SplashSound);

@@ -250,7 +250,7 @@ public class DressUpController : BaseController {
 
         // Screens within 0.2 of a 4:3 ratio use the alternate target; e.g. 1024x768 gives 1.333,
         // 1920x1080 gives 1.778 and uses the default target.
-        Transform _Target = Math.Abs((float)Screen.width / (float)Screen.height - 4f / 3f) <= 0.2f ? m_TargetTransform4_3 : m_TargetTransform;
+        Transform _Target = Math.Abs((float)Screen.width / Screen.height - 4f / 3f) <= 0.2f ? m_TargetTransform4_3 : m_TargetTransform;
 
         // The old parent is kept so ZoomOut can put the character back; a second ZoomIn before
         // ZoomOut would overwrite it with the zoom target.

@@ -77,7 +77,7 @@ public class HideAndSeekController : BaseController, ITimingEventListener<GameTi
 
         // Anything within 0.1 of 4:3 counts as 4:3; for example 1024x768 gives 1.333 and picks the
         // 4:3 camera, while 1920x1080 gives 1.778 and picks the widescreen one.
-        var isWidescreen = (Mathf.Abs((float)Screen.width / Screen.height - (float)4 / 3) < 0.1f) == false;
+        var isWidescreen = (Mathf.Abs((float)Screen.width / Screen.height - 4f / 3f) < 0.1f) == false;
 
         _WideScreenCamera.SetActive(isWidescreen);
         _4_3_Camera.SetActive(!isWidescreen);

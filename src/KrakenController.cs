@@ -87,7 +87,7 @@ public class KrakenController : MonoBehaviour, ITimingEventListener<CannonTiming
 		// this property, not the backing field.
 		set
 		{
-			_CurrentKrakenstate = value;;
+			_CurrentKrakenstate = value;
 			if (IsAllowedToBlink)
 			{
 				animator.SetBool("BLINK_ALLOW", true);

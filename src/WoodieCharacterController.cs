@@ -166,7 +166,7 @@ public class WoodieCharacterController : MonoBehaviour, INotifyPropertyChanged
         AddSkinEntries(skeletonData.FindSkin("default"), newSkin);
 
         // Add slot skin items
-        foreach (WardrobeSelector.Slot _slot in (WardrobeSelector.Slot[])Enum.GetValues(typeof(WardrobeSelector.Slot)))
+        foreach (WardrobeSelector.Slot _slot in Enum.GetValues(typeof(WardrobeSelector.Slot)))
         {
             var costume = skeletonData.FindSkin(PlayerPrefs.GetString(m_Character.ToString() + "_" + _slot.ToString(), 
                 DressUpController.GenerateCostumeString(m_Character, _slot, WardrobeSelector.Costumes.standard)));
@@ -224,7 +224,7 @@ public class WoodieCharacterController : MonoBehaviour, INotifyPropertyChanged
             m_Animator.SetInteger("SPECIAL_COSTUME", 0);
 
             // Rate - probabilities
-            foreach (Rating type in (Rating[])Enum.GetValues(typeof(Rating)))
+            foreach (Rating type in Enum.GetValues(typeof(Rating)))
             {
                 // A skin listed under several ratings starts each of their reactions.
                 if (m_RatingDictionary[type].Contains(skin))

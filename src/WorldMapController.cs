@@ -26,7 +26,7 @@ public class WorldMapController : BaseController
         }
 
         // ratio 4:3 = 1.3333...
-        Boolean isWideScreen = Math.Abs((float)Screen.width / (float)Screen.height - 1.3333334f) >= 0.1f;
+        Boolean isWideScreen = Math.Abs((float)Screen.width / Screen.height - 4f / 3f) >= 0.1f;
 
         _WideScreenCamera.SetActive(isWideScreen);
         _4_3_Camera.SetActive(!isWideScreen);

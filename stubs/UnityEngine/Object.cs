@@ -70,11 +70,6 @@ namespace UnityEngine
             return (T)Host.Clone(original, parent, position, rotation, true);
         }
 
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            return Host.Clone(original, null, position, rotation, true);
-        }
-
         public static Object FindObjectOfType(Type type) { return FindObjectsOfType(type).FirstOrDefault(); }
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
