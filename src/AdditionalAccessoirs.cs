@@ -96,10 +96,9 @@ public class AdditionalAccessoirs : MonoBehaviour
         accessoire = instance.GetComponent<IAccessoire>();
         if (accessoire != null)
         {
-            // The character's layer number goes into SetSortingLayer.
-            var layer = character.gameObject.layer;
             accessoire.SetAnimator(accessoireAnimator);
-            accessoire.SetSortingLayer(layer);
+            // The character's layer number goes into SetSortingLayer.
+            accessoire.SetSortingLayer(character.gameObject.layer);
             // The fixed order of 100 is meant to draw the accessory above the character's parts on
             // that layer.
             accessoire.SetSortingOrder(100);

@@ -271,11 +271,9 @@ public class DressUpController : BaseController {
             m_Vignette.GetComponent<Animator>().SetTrigger("Activate");
         }
 
-        var _TargetPos = _Target.position;
-
         Pixelplacement.Tween.Position(m_SelectedCharacter.transform,
             m_SelectedCharacter.transform.position,
-            _TargetPos, GetAnimationLength(m_CameraAnimator, "cam_zoomIn"), 0, Pixelplacement.Tween.EaseInOut);
+            _Target.position, GetAnimationLength(m_CameraAnimator, "cam_zoomIn"), 0, Pixelplacement.Tween.EaseInOut);
         // Start callback moves the character to the Default layer and turns all spotlights off;
         // completion shows the rack and back button only after the scale reaches the target.
         Pixelplacement.Tween.LocalScale(m_SelectedCharacter.transform,

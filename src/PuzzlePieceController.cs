@@ -101,7 +101,7 @@ public class PuzzlePieceController : MonoBehaviour
 
         // The sprite starts fully transparent and tweens to alpha 1 over SurfaceFadeInDuration.
         color.a = 1f;
-        var tween = Pixelplacement.Tween.Color(sprite, color, SurfaceFadeInDuration, 0f, null);
+        Pixelplacement.Tween.Color(sprite, color, SurfaceFadeInDuration, 0f, null);
     }
 
     /// <summary>

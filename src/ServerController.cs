@@ -81,8 +81,7 @@ public class ServerController : MonoBehaviour
         }
         else
         {
-            System.DateTime now = System.DateTime.UtcNow;
-            Debug.LogWarning("Server request to " + serverRequest.url + " was not successful. Servertime now: " + now.ToString());
+            Debug.LogWarning("Server request to " + serverRequest.url + " was not successful. Servertime now: " + System.DateTime.UtcNow.ToString());
             
             if (serverRequest.negativeAction != null)
             {

@@ -66,9 +66,8 @@ public class WardrobeSelector : MonoBehaviour
         m_Selection.Clear();
         m_Character = character;
 
-        var _Current = new List<Costumes>(selection);
         var _BatchString = new List<string>();
-        for (int i = 0; i < _Current.Count; i++)
+        for (int i = 0; i < selection.Count; i++)
         {
             _BatchString.Add(DressUpController.GenerateCostumeString(character.m_Character, m_Slot, selection[i]));
         }
