@@ -24,7 +24,7 @@ public class MetaStoreDetailView : MonoBehaviour {
     /// <summary>
     /// Setting the data starts the image downloads and rebinds the download button.
     /// </summary>
-    public MetaStoreData m_MetaSoreData
+    public MetaStoreData m_MetaStoreData
     {
         get
         {

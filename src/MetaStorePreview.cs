@@ -92,7 +92,7 @@ public class MetaStorePreview : MonoBehaviour {
     {
         // Activated before the data is set because that setter starts a coroutine.
         _MetaStoreDetailView.gameObject.SetActive(true);
-        _MetaStoreDetailView.m_MetaSoreData = msd;
+        _MetaStoreDetailView.m_MetaStoreData = msd;
     }
 
     public void OpenStorePage(string url)

@@ -224,13 +224,13 @@ public class PuzzleController : BaseController, ITimingEventListener<PuzzleTimin
 
 	protected override void OnFingerDown(LeanFinger finger)
 	{
-		if (PerspectiveRayCast2D(finger.ScreenPosition, out RaycastHit2D selectedPPC, 1 << LayerMask.NameToLayer("PuzzlePiece")))
+		if (PerspectiveRayCast2D(finger.ScreenPosition, out RaycastHit2D pieceHit, 1 << LayerMask.NameToLayer("PuzzlePiece")))
 		{
 			// The collider sits on a child of the piece, so the piece itself is its parent; Add
 			// throws if this finger is already mapped.
-			_FingerPiecePair.Add(finger, selectedPPC.collider.transform.parent);
-			selectedPPC.collider.transform.parent.SetParent(null, true);
-			selectedPPC.collider.transform.parent.rotation = Quaternion.identity;
+			_FingerPiecePair.Add(finger, pieceHit.collider.transform.parent);
+			pieceHit.collider.transform.parent.SetParent(null, true);
+			pieceHit.collider.transform.parent.rotation = Quaternion.identity;
 			// Grabbing a piece while it is falling stops its drop, so the drop cannot pull it out
 			// of the finger.
 			if (_DropCoroutines.ContainsKey(_FingerPiecePair[finger]))
@@ -260,15 +260,15 @@ public class PuzzleController : BaseController, ITimingEventListener<PuzzleTimin
 		}
 	}
 
-	public void DropPiece(Transform ppc)
+	public void DropPiece(Transform piece)
 	{
 		// Only one drop coroutine runs per piece; a second drop restarts it.
-		if (_DropCoroutines.ContainsKey(ppc))
+		if (_DropCoroutines.ContainsKey(piece))
 		{
-			StopCoroutine(_DropCoroutines[ppc]);
-			_DropCoroutines.Remove(ppc);
+			StopCoroutine(_DropCoroutines[piece]);
+			_DropCoroutines.Remove(piece);
 		}
-		_DropCoroutines.Add(ppc, StartCoroutine(CoDropPiece(ppc)));
+		_DropCoroutines.Add(piece, StartCoroutine(CoDropPiece(piece)));
 	}
 
 	private bool CheckPiece(Transform slot, Transform selectedPiece)

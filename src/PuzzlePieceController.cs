@@ -56,9 +56,9 @@ public class PuzzlePieceController : MonoBehaviour
             childrenSprite.enabled = false;
         }
 
-        foreach (var childrenSprite in GetComponentsInChildren<Collider2D>(true))
+        foreach (var childrenCollider in GetComponentsInChildren<Collider2D>(true))
         {
-            childrenSprite.enabled = false;
+            childrenCollider.enabled = false;
         }
 
         m_Piece.SetActive(false);

@@ -8,11 +8,11 @@ public partial class SpriteCycleParallax : MonoBehaviour
     public Transform target;
     public Vector2 factor;
 
-    private SpriteCycle spriteCicle;
+    private SpriteCycle spriteCycle;
 
     private void Awake()
     {
-        spriteCicle = GetComponent<SpriteCycle>();
+        spriteCycle = GetComponent<SpriteCycle>();
     }
 
     private void Start()
@@ -26,11 +26,11 @@ public partial class SpriteCycleParallax : MonoBehaviour
 
     private void Update()
     {
-        if (target && spriteCicle)
+        if (target && spriteCycle)
         {
             // factor.x sets how far the strip scrolls per unit of target movement; factor.y sets
             // this object's local height directly.
-            spriteCicle.position = (target.position.x * factor.x);
+            spriteCycle.position = (target.position.x * factor.x);
 
             Vector3 pos = transform.localPosition;
             pos.y = target.position.y * factor.y;

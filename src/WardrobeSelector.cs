@@ -148,27 +148,27 @@ public class WardrobeSelector : MonoBehaviour
 
         string _Selection = m_Selection[m_CurrentSelection];
 
-        DressUpController _DressUpControlloer = null;
+        DressUpController _DressUpController = null;
         if (GameManager.Instance != null)
         {
-            _DressUpControlloer = GameManager.Instance.m_DressUpController;
+            _DressUpController = GameManager.Instance.m_DressUpController;
         }
         else
         {
             // Without a GameManager the controller is found as a parent, for running the scene on
             // its own.
-            _DressUpControlloer = transform.GetComponentInParent<DressUpController>();
+            _DressUpController = transform.GetComponentInParent<DressUpController>();
         }
 
         // Needs a selected character; calling this while none is selected throws.
-        _DressUpControlloer.m_SelectedCharacter.SetDressable(_Selection, m_Slot, init);
+        _DressUpController.m_SelectedCharacter.SetDressable(_Selection, m_Slot, init);
 
-        _DressUpControlloer.DisableButtons(init);
+        _DressUpController.DisableButtons(init);
 
         if (!init)
         {
             GameObject _PixxyDust = null;
-            switch (_DressUpControlloer.m_SelectedCharacter.m_Character)
+            switch (_DressUpController.m_SelectedCharacter.m_Character)
             {
                 case WoodieCharacterController.Character.frd:
                     _PixxyDust = m_FreddiePixxyDust;
