@@ -92,7 +92,7 @@ public class DressUpController : BaseController {
     public UnityEvent OnCharacterAnimationFinished = new UnityEvent();
 
 
-    #region overrid camtybe to s mpboi
+    #region character image and debug settings
     [SerializeField]
     private UnityEngine.UI.RawImage m_CharacterImage;
 
@@ -238,7 +238,7 @@ public class DressUpController : BaseController {
         ZoomIn();
     }
 
-    // mBt chest mirror animator
+    // Drives the chest mirror animator too.
     public void ZoomIn()
     {
         m_CameraAnimator.SetTrigger("zoomIn");
@@ -314,7 +314,7 @@ public class DressUpController : BaseController {
         });
     }
 
-    // mBt chestMirror animator
+    // Drives the chest mirror animator too.
     public void ZoomOut()
     {
 
